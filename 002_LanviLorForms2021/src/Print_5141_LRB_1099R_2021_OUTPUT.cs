@@ -1,0 +1,175 @@
+namespace LanviLor.Forms2021
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Linq;
+	using System.IO;
+	
+	using System.Reflection;
+	using FireFormInterfaces;
+
+	/// <summary>
+	/// The Print attribute names the template file. RESOURCE_NAME is the manifest resource the
+	/// template is actually read from.
+	/// </summary>
+	[FormType("1099-R")]
+	[FormYear((short)2021)]
+	[Print("5141_LRB-1099R-2021-OUTPUT.pdf")]
+	public class Print_5141_LRB_1099R_2021_OUTPUT : IPrint
+	{
+		public const string RESOURCE_NAME = "a554ccd6-df68-462f-9902-2d52eb9aec07";
+		public const int FORMS_PER_PAGE = 2;
+
+		/// <summary>
+		/// Keeps only objects that implement I_1099_R, in their input order. Any other object is
+		/// dropped without error.
+		/// </summary>
+		public List<FireFormInterfaces.Forms2021.I_1099_R> ExtractOperableItems(List<object> objects)
+	    {
+	        Type t = typeof(FireFormInterfaces.Forms2021.I_1099_R);
+	        var items = objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2021.I_1099_R)q).ToList();
+	        return items;
+	    }
+
+	    public Stream PrintToPDF(List<object> forms,PrintParameters parameters)
+		{
+			// Throws when nothing matches, so the steps below always have at least one form.
+			var items = ExtractOperableItems(forms);
+	        if (items.Count == 0)
+	        {
+	            throw new Exception("No printable forms found"); 
+	        }
+	        
+	        var formsData = new List<List<FieldData>>();
+	        foreach(var outterform in items)
+	        {
+	            var form = outterform as FireFormData.Forms2021._1099_R;
+	            formsData.Add(form.ToFieldData());
+	        }
+	        
+	        // Puts two copies on each page. In per-recipient mode both copies on a page belong to
+	        // the same recipient.
+	        var pagesData = FillFormsData(formsData,2,parameters.FormKind == PrintParameters.FormKindEnum.FillPerRecipientPerPage);
+			var assembly = Assembly.GetExecutingAssembly();
+			Stream res = assembly.GetManifestResourceStream(RESOURCE_NAME);
+	        
+	        Generate render = new Generate(res,parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Physical);
+	        foreach(var pageData in pagesData)
+	        {
+	            render.ApplyDataToPage(pageData);
+	        }
+	        // The document is saved to a temp file and its bytes copied into memory so the file
+	        // can be deleted before returning. The caller owns the returned stream.
+	        string outPath = System.IO.Path.GetTempFileName();	        
+	        render.Save(outPath);
+	        
+	        MemoryStream stream = new MemoryStream(System.IO.File.ReadAllBytes(outPath));
+	        stream.Position = 0;
+	        
+	        File.Delete(outPath);
+	        return stream;
+		}
+
+	    public void Print(List<object> forms,PrintParameters parameters)
+		{
+			var items = ExtractOperableItems(forms);
+	        if (items.Count == 0)
+	        {
+	            throw new Exception("No printable forms found"); 
+	        }
+	        
+	        var formsData = new List<List<FieldData>>();
+	        foreach(var outterform in items)
+	        {
+	            var form = outterform as FireFormData.Forms2021._1099_R;
+	            formsData.Add(form.ToFieldData());
+	        }
+
+	        var pagesData = FillFormsData(formsData,2,parameters.FormKind == PrintParameters.FormKindEnum.FillPerRecipientPerPage);
+			var assembly = Assembly.GetExecutingAssembly();
+			Stream res = assembly.GetManifestResourceStream(RESOURCE_NAME);
+	        
+	        Generate render = new Generate(res,parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Physical);
+	        foreach(var pageData in pagesData)
+	        {
+	            render.ApplyDataToPage(pageData);
+	        }
+	        
+	        var tempFiles = render.SaveToFiles();
+	        // The offsets shift the output so it lines up with pre-printed stock.
+	        Render pdfRenderer = new Render(tempFiles,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
+	        pdfRenderer.PrintPdf();
+		}
+		
+		/// <summary>
+		/// Builds one field list per output page. Each field is cloned because the same source list
+		/// is reused for every copy, and renaming it in place would carry suffixes over.
+		/// </summary>
+		private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage)
+		{
+			List<List<FieldData>> retForms = new List<List<FieldData>>();
+			if (sameRecipientPerPage)
+			{
+				foreach (var recipientForm in data)
+				{
+					//PER RECIPIENT
+					List<FieldData> thisPageFields = new List<FieldData>();
+					for (int i = 1; i <= numberOfFormsPerPage; i++)
+					{
+						foreach (var recipientField in recipientForm)
+						{
+							FieldData newData = recipientField.Clone();
+							// A name containing "#" marks a per-copy slot, and the copy number is
+							// appended: "A#" becomes "A#1" and "A#2".
+							if (newData.Name.Contains("#"))
+							{
+								newData.Name = newData.Name + i.ToString();
+							}
+							thisPageFields.Add( newData);
+						}
+					}
+					//when finished with the recipient form, add it
+					retForms.Add(thisPageFields);
+				}
+			}
+			else
+			{
+				// page is the 1-based slot on the current page. With 5 forms at 2 per page, the
+				// pages hold 2, 2 and 1 forms.
+				int page = 1;
+				List<FieldData> thisPageFields = new List<FieldData>();
+				foreach(var recipientForm in data)
+				{
+					foreach (var recipientField in recipientForm)
+					{
+						FieldData newData = recipientField.Clone();
+						if (newData.Name.Contains("#"))
+						{
+							newData.Name = newData.Name + page.ToString();
+						}
+						thisPageFields.Add( newData);
+					}
+					
+					if (page >= numberOfFormsPerPage)
+	                {
+	                    retForms.Add(thisPageFields);
+	                    // Set to 0, not 1, because the page++ below brings it to 1 for the next
+	                    // form.
+	                    page = 0;
+	                    thisPageFields = new List<FieldData>();
+	                }
+					page++;
+				}
+				// Flushes a partly filled last page. After an exact fill the list was just reset
+				// and is empty, so no blank page is added.
+				if (thisPageFields.Count > 0)
+				{
+					retForms.Add(thisPageFields);
+				}
+			
+			}
+			
+			return retForms;
+		}
+	}
+}

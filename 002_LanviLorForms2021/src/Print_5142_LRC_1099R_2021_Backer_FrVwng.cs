@@ -1,0 +1,174 @@
+namespace LanviLor.Forms2021
+{
+	using System;
+	using System.Collections.Generic;
+	using System.Linq;
+	using System.IO;
+	
+	using System.Reflection;
+	using FireFormInterfaces;
+
+	/// <summary>
+	/// The Print attribute names the template file. RESOURCE_NAME is the manifest resource the
+	/// template is actually read from.
+	/// </summary>
+	[FormType("1099-R")]
+	[FormYear((short)2021)]
+	[Print("5142_LRC-1099R-2021-Backer-FrVwng.pdf")]
+	public class Print_5142_LRC_1099R_2021_Backer_FrVwng : IPrint
+	{
+		public const string RESOURCE_NAME = "ed5fb079-1121-4672-9d4b-03a7a3b0c8c9";
+		public const int FORMS_PER_PAGE = 1;
+
+		/// <summary>
+		/// Keeps only objects that implement I_1099_R, in their input order. Any other object is
+		/// dropped without error.
+		/// </summary>
+		public List<FireFormInterfaces.Forms2021.I_1099_R> ExtractOperableItems(List<object> objects)
+	    {
+	        Type t = typeof(FireFormInterfaces.Forms2021.I_1099_R);
+	        var items = objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2021.I_1099_R)q).ToList();
+	        return items;
+	    }
+
+	    public Stream PrintToPDF(List<object> forms,PrintParameters parameters)
+		{
+			// Throws when nothing matches, so the steps below always have at least one form.
+			var items = ExtractOperableItems(forms);
+	        if (items.Count == 0)
+	        {
+	            throw new Exception("No printable forms found"); 
+	        }
+	        
+	        var formsData = new List<List<FieldData>>();
+	        foreach(var outterform in items)
+	        {
+	            var form = outterform as FireFormData.Forms2021._1099_R;
+	            formsData.Add(form.ToFieldData());
+	        }
+	        
+	        // With one form per page, both modes give one page per form, and every "#" field gets
+	        // the suffix "1".
+	        var pagesData = FillFormsData(formsData,1,parameters.FormKind == PrintParameters.FormKindEnum.FillPerRecipientPerPage);
+			var assembly = Assembly.GetExecutingAssembly();
+			Stream res = assembly.GetManifestResourceStream(RESOURCE_NAME);
+	        
+	        Generate render = new Generate(res,parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Physical);
+	        foreach(var pageData in pagesData)
+	        {
+	            render.ApplyDataToPage(pageData);
+	        }
+	        // The document goes through a temp file whose bytes are copied into memory, so the
+	        // file can be deleted before returning. The caller owns the stream.
+	        string outPath = System.IO.Path.GetTempFileName();	        
+	        render.Save(outPath);
+	        
+	        MemoryStream stream = new MemoryStream(System.IO.File.ReadAllBytes(outPath));
+	        stream.Position = 0;
+	        
+	        File.Delete(outPath);
+	        return stream;
+		}
+
+	    public void Print(List<object> forms,PrintParameters parameters)
+		{
+			var items = ExtractOperableItems(forms);
+	        if (items.Count == 0)
+	        {
+	            throw new Exception("No printable forms found"); 
+	        }
+	        
+	        var formsData = new List<List<FieldData>>();
+	        foreach(var outterform in items)
+	        {
+	            var form = outterform as FireFormData.Forms2021._1099_R;
+	            formsData.Add(form.ToFieldData());
+	        }
+
+	        var pagesData = FillFormsData(formsData,1,parameters.FormKind == PrintParameters.FormKindEnum.FillPerRecipientPerPage);
+			var assembly = Assembly.GetExecutingAssembly();
+			Stream res = assembly.GetManifestResourceStream(RESOURCE_NAME);
+	        
+	        Generate render = new Generate(res,parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Physical);
+	        foreach(var pageData in pagesData)
+	        {
+	            render.ApplyDataToPage(pageData);
+	        }
+	        
+	        var tempFiles = render.SaveToFiles();
+	        // The offsets shift the output so it lines up with pre-printed stock.
+	        Render pdfRenderer = new Render(tempFiles,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
+	        pdfRenderer.PrintPdf();
+		}
+		
+		/// <summary>
+		/// Builds one field list per output page. Fields are cloned so that renaming never touches
+		/// the source list, which is reused for each copy.
+		/// </summary>
+		private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage)
+		{
+			List<List<FieldData>> retForms = new List<List<FieldData>>();
+			if (sameRecipientPerPage)
+			{
+				foreach (var recipientForm in data)
+				{
+					//PER RECIPIENT
+					List<FieldData> thisPageFields = new List<FieldData>();
+					for (int i = 1; i <= numberOfFormsPerPage; i++)
+					{
+						foreach (var recipientField in recipientForm)
+						{
+							FieldData newData = recipientField.Clone();
+							// A name containing "#" marks a per-copy slot. The 1-based copy or
+							// slot number is appended, so "A#" becomes "A#1".
+							if (newData.Name.Contains("#"))
+							{
+								newData.Name = newData.Name + i.ToString();
+							}
+							thisPageFields.Add( newData);
+						}
+					}
+					//when finished with the recipient form, add it
+					retForms.Add(thisPageFields);
+				}
+			}
+			else
+			{
+				// page counts the slot on the current page. It starts at 1 so the first form's
+				// suffix is "1".
+				int page = 1;
+				List<FieldData> thisPageFields = new List<FieldData>();
+				foreach(var recipientForm in data)
+				{
+					foreach (var recipientField in recipientForm)
+					{
+						FieldData newData = recipientField.Clone();
+						if (newData.Name.Contains("#"))
+						{
+							newData.Name = newData.Name + page.ToString();
+						}
+						thisPageFields.Add( newData);
+					}
+					
+					if (page >= numberOfFormsPerPage)
+	                {
+	                    retForms.Add(thisPageFields);
+	                    // Set to 0 because the page++ below brings it back to 1.
+	                    page = 0;
+	                    thisPageFields = new List<FieldData>();
+	                }
+					page++;
+				}
+				// Adds a partly filled last page. After an exact fill the list is empty, so no
+				// blank page is added.
+				if (thisPageFields.Count > 0)
+				{
+					retForms.Add(thisPageFields);
+				}
+			
+			}
+			
+			return retForms;
+		}
+	}
+}

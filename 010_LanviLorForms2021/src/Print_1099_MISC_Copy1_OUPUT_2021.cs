@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using FireFormInterfaces.Forms2021;
+using FireFormData.Forms2021;
+using FireFormInterfaces;
+
+namespace LanviLor.Forms2021
+{
+/// <summary>
+/// 1099-MISC
+/// </summary>
+[FormType("1099-MISC"), FormYear(2021), Print("1099-MISC-Copy1-OUPUT_2021.pdf")]
+public class Print_1099_MISC_Copy1_OUPUT_2021 : IPrint 
+{
+
+public const string RESOURCE_NAME = "9640f405-3af7-4dad-bc20-31cbad88a38c"; //resource name
+/// <summary>
+/// Number of copy slots on one template page. Fields whose name contains "#" are numbered 1 to this
+/// value.
+/// </summary>
+public const int FORMS_PER_PAGE = 2;
+
+/// <summary>
+/// Extract printable items from objects
+/// </summary>
+/// <param name="objects"></param>
+/// <returns></returns>
+public List<I_1099_MISC> ExtractOperableItems(List<object> objects)
+{
+	var type = typeof(I_1099_MISC);
+	// Objects that do not implement I_1099_MISC are dropped without error, so a mixed list prints
+	// only the matching forms.
+	List<I_1099_MISC> list = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_MISC)q).ToList();
+	return list; // Possible to return empty list
+}
+
+/// <summary>
+/// PrintToPDF
+/// </summary>
+/// <param name="forms">List of forms</param>
+/// <param name="parameters">Print parameters</param>
+/// <returns></returns>
+public Stream PrintToPDF(List<object> forms, PrintParameters parameters) 
+{
+	var list = ExtractOperableItems(forms);
+	if (list.Count == 0) {
+		throw new Exception("No printable forms found");
+    }
+
+    // create a list of form strings for printing
+    List<List<FieldData>> fieldDataList = new List<List<FieldData>>();
+
+    foreach (var toPrint in list)
+    {
+        // ToFieldData is called through the concrete _1099_MISC type, so each item must be that
+        // class and not only implement the interface.
+        var bp = toPrint as _1099_MISC;
+        fieldDataList.Add(bp.ToFieldData());
+    }
+
+    // fill page global forms data
+    var shuffledItems = FillFormsData(fieldDataList, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OnePerRecipient);
+
+    // load resource and program and create PDF stream
+    var assembly = Assembly.GetExecutingAssembly();
+    var resourceName = RESOURCE_NAME;
+    var stream = assembly.GetManifestResourceStream(resourceName);
+
+    var gen = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.GenerateLocksForFormFields);
+
+    // apply form strings to pdf stream
+    foreach (var data in shuffledItems)
+        gen.ApplyDataToPage(data);
+
+
+    // Generate writes to a path. The bytes are copied into memory so the temp file can be deleted
+    // before the stream is returned.
+    string tmpFile = Path.GetTempFileName();
+    gen.Save(tmpFile);
+
+    var ms = new System.IO.MemoryStream(File.ReadAllBytes(tmpFile));
+    ms.Position = 0;
+    File.Delete(tmpFile);
+
+    // ret PDF Stream
+    return ms;
+}
+
+/// <summary>
+/// Print
+/// </summary>
+/// <param name="forms">List of forms</param>
+/// <param name="parameters">Print parameters</param>
+public void Print(List<object> forms, PrintParameters parameters)
+{
+	var list = ExtractOperableItems(forms);
+	if (list.Count == 0) {
+		throw new Exception("No printable forms found");
+    }
+
+	// create a list of form strings for printing
+	List<List<FieldData>> fieldDataList = new List<List<FieldData>>();
+
+	foreach (var toPrint in list)
+    {
+        var bp = toPrint as _1099_MISC;
+        fieldDataList.Add(bp.ToFieldData());
+    }
+
+    // fill page global forms data
+    var shuffledItems = FillFormsData(fieldDataList, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OnePerRecipient);
+
+	// load resource and program and create PDF stream
+	var assembly = Assembly.GetExecutingAssembly();
+	var resourceName = RESOURCE_NAME;
+	var stream = assembly.GetManifestResourceStream(resourceName);
+
+	var gen = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.GenerateLocksForFormFields);
+
+	// apply form strings to pdf stream
+	foreach (var data in shuffledItems)
+		gen.ApplyDataToPage(data);
+
+    // convert pdf stream to img/temp pdf stream
+    var converted = gen.SaveToFiles(); // path to converted
+
+	Render render = new Render(converted, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+	render.PrintPdf();
+
+}
+/// <summary>
+/// Fill form data for printing by form job settings
+/// </summary>
+/// <param name="data"></param>
+/// <param name="numberOfFormsPerPage"></param>
+/// <param name="sameRecipientPerPage"></param>
+/// <returns></returns>
+private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage)
+{
+    List<List<FieldData>> toRet = new List<List<FieldData>>();
+
+    if (sameRecipientPerPage)
+    {
+        foreach (List<FieldData> set in data)
+        {
+            List<FieldData> page = new List<FieldData>();
+            for (int i = 1; i <= numberOfFormsPerPage; i++)
+            {
+                foreach (var item in set)
+                {
+                    // Each slot gets its own clone, so renaming never alters the source field,
+                    // which is reused for the next slot.
+                    var newItem = item.Clone() as FieldData;
+                    // Only "#" fields differ per slot. For example "A#" becomes "A#1" and "A#2",
+                    // while other names stay shared.
+                    if( newItem.Name.Contains("#"))
+                        newItem.Name = newItem.Name + i.ToString();
+                    page.Add(newItem);
+                }
+            }
+            toRet.Add(page);
+        }
+    }
+    else {
+        // With 2 per page and 3 recipients, page one holds recipients 1 and 2 in slots 1 and 2,
+        // and page two holds recipient 3 in slot 1.
+        int counter = 1;
+        List<FieldData> page = new List<FieldData>();
+        foreach (List<FieldData> set in data)
+        {
+            foreach (var item in set)
+            {
+                var newItem = item.Clone() as FieldData;
+                if (newItem.Name.Contains("#"))
+                    newItem.Name = newItem.Name + counter.ToString();
+                page.Add(newItem);
+            }
+            if (counter == numberOfFormsPerPage)
+            {
+                toRet.Add(page);
+                // Set to 0 because the increment below brings it back to 1 for the next page.
+                counter = 0;
+                page = new List<FieldData>();
+            }
+            counter++;
+        }
+        // Adds a half-filled last page. With an even recipient count the list is empty here.
+        if (page.Count > 0)
+            toRet.Add(page);
+    }
+
+    return toRet;
+}
+}
+
+}

@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.IO;
+using FireFormCode;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2021;
+
+
+namespace LanviLor.Forms2021
+{
+    [FormType("1099-MISC"), FormYear(2021)]
+	[Print("5111-LMB-1099MISC-2021-Backer-FrVwing.pdf")]
+    public class Print_5111_LMB_1099MISC_2021_Backer_FrVwing : IPrint
+    {
+        public const string RESOURCE_NAME = "ad9a6ce2-c69d-434a-b7e5-df222bae0280";
+        /// <summary>
+        /// Number of records placed on one page and the top slot suffix.
+        /// </summary>
+        public const int FORMS_PER_PAGE = 1;
+
+        public  List<I_1099_MISC> ExtractOperableItems ( List<object> objects )
+        {
+            var tPDF = typeof( I_1099_MISC );
+            // Filters to I_1099_MISC implementers and drops everything else. A null element throws
+            // on GetType.
+            var _this = objects.Where( q => tPDF.IsAssignableFrom( q.GetType() ) ).
+                                Select( q => (I_1099_MISC)q ).
+                                ToList();
+            return _this;
+        }
+
+        public Stream PrintToPDF ( List<object> forms, PrintParameters parameters )
+        {
+            var PDFs = ExtractOperableItems( forms );
+
+            // Throws before any PDF work when no item qualifies.
+            if ( PDFs.Count == 0 )
+            {
+                 throw new Exception("No printable forms found");
+            }
+	
+	        // fill the data
+            List<List<FieldData>> data = new List<List<FieldData>>();
+
+            // for each pdf to fill
+            foreach ( var PDF in PDFs )
+            {
+                // cast to a data entity
+                var fd = PDF as FireFormData.Forms2021._1099_MISC;
+
+                // convert the data
+                data.Add(fd.ToFieldData());
+            }
+	
+	
+	        // Fill the forms data for the number of forms we need.
+            var formsToFill = FillFormsData( data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SampleForm );
+
+            // Load the pdf
+            Assembly _assembly = Assembly.GetExecutingAssembly();
+            // The name must equal an embedded resource name, or this stream is null.
+            var _PDF_TEMPLATE_STREAM = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+
+            var pdf  = new Generate( _PDF_TEMPLATE_STREAM , parameters.IsDraft, (parameters.PrintType == PrintParameters.PrintTypeEnum.FormatForPrinting));
+            foreach (var f in formsToFill)
+            {
+                pdf.ApplyDataToPage(f);
+            }
+
+            // save to temp file
+            var tmp  = Path.GetTempFileName();
+            pdf.Save(tmp);
+
+            var fileBytes = File.ReadAllBytes(tmp);
+            var stream = new MemoryStream(fileBytes);
+            stream.Position = 0;
+            // Safe to remove because the whole file was read into fileBytes, so the returned
+            // stream does not depend on it.
+            File.Delete(tmp);
+
+            return stream;
+        }
+
+        public void Print ( List<object> forms, PrintParameters parameters )
+        {
+            var PDFs = ExtractOperableItems( forms );
+             
+            if ( PDFs.Count == 0 )
+            {
+                 throw new Exception("No printable forms found");
+            }
+	
+	        // fill the data
+            List<List<FieldData>> data = new List<List<FieldData>>();
+
+            // for each pdf to fill
+            foreach ( var PDF in PDFs )
+            {
+                // cast to a data entity
+                var fd = PDF as FireFormData.Forms2021._1099_MISC;
+
+                // convert the data
+                data.Add(fd.ToFieldData());
+            }
+	
+	
+	        // Fill the forms data for the number of forms we need.
+            var formsToFill = FillFormsData( data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SampleForm );
+
+            // Load the pdf
+            Assembly _assembly = Assembly.GetExecutingAssembly();
+            var _PDF_TEMPLATE_STREAM = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+
+            var pdf  = new Generate( _PDF_TEMPLATE_STREAM , parameters.IsDraft, (parameters.PrintType == PrintParameters.PrintTypeEnum.FormatForPrinting));
+            foreach (var f in formsToFill)
+            {
+                pdf.ApplyDataToPage(f);
+            }
+
+            List<string> sFiles = pdf.SaveToFiles();
+
+            // now send to printer
+            var oRender = new Render( sFiles, parameters.PrePrintedOffset , parameters.PrePrintedSizeOffset );
+
+            oRender.PrintPdf();
+        }
+
+        /// <summary>
+        /// Lays records out across pages. Every field name containing "#" is suffixed with its slot
+        /// number, and names without "#" are copied unchanged. Cloning keeps the incoming field
+        /// lists unmodified.
+        /// </summary>
+        private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, Boolean sameRecipientPerPage)
+		{
+			List<List<FieldData>> formsData = new List<List<FieldData>>();
+			// For samples, each record fills a whole page by itself, repeated once per slot.
+			if (sameRecipientPerPage)
+			{
+				// just duplicate the fields on the pdf
+				foreach (var formData in data)
+				{
+					// Make a copy
+					List<FieldData> thisFormData = new List<FieldData>();
+
+					// Add on fields for the form per page
+					for (int i=1; i <= numberOfFormsPerPage; i++)
+					{
+						foreach (var item in formData)
+						{
+							var field = item.Clone();
+							if ( field.Name.Contains("#"))
+							{
+								field.Name += $"{i}";
+							}
+							thisFormData.Add(field);
+						}
+					}
+
+					formsData.Add(thisFormData);
+				}
+
+			}
+			else
+			{
+				// The slot counter runs 1 to numberOfFormsPerPage. At one form per page each
+				// record fills slot 1 and closes its own page, so four records give four pages.
+				int count = 1;
+				List<FieldData> thisPage= new List<FieldData>();
+				foreach (var formData in data)
+				{
+
+					// fill thisPage with the data
+					foreach (var item in formData)
+					{
+						var field = item.Clone();
+						if ( field.Name.Contains("#"))
+						{
+							field.Name += $"{count}";
+						}
+						thisPage.Add(field);
+
+					}
+
+					if (count >= numberOfFormsPerPage)
+					{
+						formsData.Add(thisPage);
+						// Zeroed because the count++ below makes it 1 for the first slot of the
+						// next page.
+						count = 0;
+						thisPage = new List<FieldData>();
+					}
+					count++;
+				}
+
+				// catch anything that didnt land on the page.
+				if (thisPage.Count > 0)
+				{
+					// Handles a last page holding fewer than numberOfFormsPerPage records. That
+					// happens only when the value exceeds 1; without it, those records would not
+					// be printed.
+					formsData.Add(thisPage);
+				}
+				
+
+			}
+			return formsData;
+
+
+		}
+       
+    }
+}

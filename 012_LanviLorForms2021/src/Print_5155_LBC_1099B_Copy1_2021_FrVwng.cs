@@ -1,0 +1,224 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+using iText.Forms;
+using iText.Kernel.Geom;
+using iText.Kernel.Pdf;
+using iText.Kernel;
+using iText.Pdfa;
+using iText.Layout.Element;
+using iText.Layout.Font;
+using iText.Layout.Properties;
+using iText.Layout;
+using fillablePDF;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2021;
+using FireFormData;
+using FireFormData.Forms2021;
+using FireFormCode;
+
+
+namespace LanviLor.Forms2021
+{
+    /// <summary>
+    /// Fills the embedded template named by RESOURCE_NAME with _1099_B data. PrintToPDF and Print
+    /// build the pages the same way and differ only in where the result goes.
+    /// </summary>
+    [FormType("1099-B")]
+    [FormYear(2021)]
+    [Print("5155_LBC-1099B-Copy1-2021-FrVwng.pdf")]
+    public class Print_5155_LBC_1099B_Copy1_2021_FrVwng : IPrint 
+    {
+        public const string RESOURCE_NAME = "ffb8a9cf-27a4-4511-8cf3-383bdd36c4c8";
+        /// <summary>
+        /// One slot per page, so both branches of FillFormsData give one recipient per page, and
+        /// every "#" name ends in 1.
+        /// </summary>
+        public const int FORMS_PER_PAGE = 1;
+
+        public List<I_1099_B> ExtractOperableItems(List<object> objects)
+        {
+            Type operable_class_type = typeof(I_1099_B);
+            // Items that don't implement I_1099_B are dropped and the order is kept. A null item
+            // throws here, because GetType is called on it.
+            var operable_list = objects.Where(q => operable_class_type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_B)q).ToList();
+
+            return operable_list;
+        }
+        public Stream PrintToPDF(List<object> forms, PrintParameters parameters) 
+        {
+            // Define the form type(s) that can be operated on by this print manager:
+            List<I_1099_B> operable_items = ExtractOperableItems(forms);
+
+            // Thrown before the template is opened or any file is written.
+            if (operable_items.Count == 0) { throw new Exception("No printable forms found"); }
+
+            // Combine all operable data for this form:
+            List<List<FieldData>> allFormData = new List<List< FieldData>>();
+            foreach (var f in operable_items)
+            {
+                // Each item must be a _1099_B. Any other I_1099_B gives null here, and ToFieldData
+                // then throws.
+                _1099_B form_1099b = f as _1099_B;
+                allFormData.Add(form_1099b.ToFieldData());
+            }
+
+
+            // Get all the form data pages
+            var fi = FillFormsData(allFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OneFormPerRecipient);
+
+
+            // resource_name is the GUID name for the embedded pdf resource.
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            // Returns null when no embedded resource has exactly this name, so it must match the
+            // manifest name of the template.
+            Stream myStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
+
+            var generator = new fillablePDF.Generate(myStream, parameters.IsDraft, 
+                                             parameters.PrintType == PrintParameters.PrintTypeEnum.IRSEfile);
+
+            // Create all the forms in the output pdf
+            foreach (var form_data in fi)
+            {
+                // Place a single form
+                generator.ApplyDataToPage(form_data);
+            }
+
+            // GetTempFileName creates the empty file. Its bytes are read into memory before it is
+            // deleted, so the returned stream never depends on it.
+            string fname = Path.GetTempFileName();
+            generator.Save(fname);
+
+            var mem = new MemoryStream(File.ReadAllBytes(fname));
+            mem.Position = 0;
+            File.Delete(fname);
+
+            return mem;
+        }
+
+        /// <summary>
+        /// Nothing is returned: pages are saved to the files named by SaveToFiles, and those files
+        /// go to the printer.
+        /// </summary>
+        public void Print(List<object> forms, PrintParameters parameters)
+        {
+            // Define the form type(s) that can be operated on by this print manager:
+            List<I_1099_B> operable_items = ExtractOperableItems(forms);
+
+            if (operable_items.Count == 0) { throw new Exception("No printable forms found"); }
+
+            // Combine all operable data for this form:
+            List<List<FieldData>> allFormData = new List<List<FieldData>>();
+            foreach (var f in operable_items)
+            {
+                _1099_B form_1099b = f as _1099_B;
+                allFormData.Add(form_1099b.ToFieldData());
+            }
+
+
+            // Get all the form data pages
+            var fi = FillFormsData(allFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OneFormPerRecipient);
+
+
+            // resource_name is the GUID name for the embedded pdf resource.
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            Stream myStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
+
+            var generator = new fillablePDF.Generate(myStream, parameters.IsDraft, 
+                                             parameters.PrintType == PrintParameters.PrintTypeEnum.IRSEfile);
+
+            // Create all the forms in the output pdf
+            foreach (var form_data in fi)
+            {
+                // Place a single form
+                generator.ApplyDataToPage(form_data);
+            }
+
+            var names = generator.SaveToFiles();
+
+            var renderer = new fillablePDF.Render(names, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            renderer.PrintPdf();
+        }
+
+        // This form can have multiple of copy A recipients.  This will accommdate or
+        // flatten multiple copy A items into one list for printing.
+        private List<List<FieldData>> FillFormsData(List<List<FieldData>> data,
+                                                    int numberOfFormsPerPage,
+                                                    bool sameRecipientPerPage)
+        {
+            var rc = new List< List<FieldData>>();
+
+            // If sameRecipientPerPage, we put the same data on every page of rc (our output):
+            if (sameRecipientPerPage)
+            {
+                foreach (var form in data)                  // Recipients
+                {
+                    var page = new List<FieldData>();
+                    // Slots are numbered from 1, so the "#" suffix runs from 1 to
+                    // numberOfFormsPerPage.
+                    for (int formCount = 1; formCount <= numberOfFormsPerPage; formCount++)
+                    {
+                        foreach (var field in form)         // Fields for 1 recipient
+                        {
+                            FieldData clone = field.Clone();
+                            // Only names containing "#" get the slot number, so "Box1#" becomes
+                            // "Box1#1". Other names are kept unchanged.
+                            if (clone.Name.Contains("#"))
+                            {
+                                clone.Name = clone.Name + formCount;
+                            }
+                            page.Add(clone);
+                        }
+                    }
+                    rc.Add(page);
+                }
+            }
+            else    // All the copy A's are on the same page, for a given page
+            {
+                int count = 1;
+                var page = new List<FieldData>();
+                foreach (var form in data)                  // Recipients
+                {
+                    foreach (var field in form)             // Fields for 1 recipient
+                    {
+                        // Only the Clone result is renamed and field is never assigned to, so each
+                        // recipient's source names stay as they were in data.
+                        FieldData clone = field.Clone();
+                        if (clone.Name.Contains("#"))
+                        {
+                            clone.Name = clone.Name + count;
+                        }
+                        page.Add(clone);
+                    }
+
+                    // See if the page is full
+                    if (count >= numberOfFormsPerPage)
+                    {
+                        // The page is full, so it is closed before the next recipient starts a new
+                        // one.
+                        rc.Add(page);
+                        // Reset to 0 because the count++ below brings it back to 1, so each new
+                        // page starts its suffixes at 1.
+                        count = 0;
+                        page = new List<FieldData>();
+                    }
+
+                    count++;
+                }
+
+                // Fill in any partial page
+                if (page.Count > 0)
+                {
+                    // A page is emitted only if it holds fields. With one slot, every page is
+                    // already closed inside the loop, so only an empty list reaches this check.
+                    rc.Add(page);
+                }
+            }
+
+            return rc;
+        }
+    }
+}

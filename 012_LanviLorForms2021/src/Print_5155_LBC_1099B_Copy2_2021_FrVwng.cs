@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.IO;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2021;
+
+namespace LanviLor.Forms2021
+{
+    /// <summary>
+    /// Prints the layout in the embedded resource RESOURCE_NAME, one form per page. Objects that do
+    /// not implement I_1099_B are dropped without error.
+    /// </summary>
+    [FormType("1099-B")]
+    [FormYear(2021)]
+    [Print("5155_LBC-1099B-Copy2-2021-FrVwng.pdf")]
+    public class Print_5155_LBC_1099B_Copy2_2021_FrVwng : IPrint
+    {
+        public const string RESOURCE_NAME = "8be152a3-fa33-4cc7-8a21-28c88793d22c";
+        /// <summary>
+        /// A page has only slot 1, so every "#" field name ends in 1.
+        /// </summary>
+        public const int FORMS_PER_PAGE = 1;
+
+        public List<FireFormInterfaces.Forms2021.I_1099_B> ExtractOperableItems(List<object> objects)
+        {
+            Type typeOperable = typeof(FireFormInterfaces.Forms2021.I_1099_B);
+
+            // A null element in objects throws here, since GetType is called on it.
+            List<FireFormInterfaces.Forms2021.I_1099_B> operableItems =
+                    objects.Where(q => typeOperable.IsAssignableFrom(q.GetType()))
+                    .Select(q => (FireFormInterfaces.Forms2021.I_1099_B)q)
+                    .ToList();
+            return operableItems;
+        }
+
+
+        public System.IO.Stream PrintToPDF(List<object> forms, PrintParameters parameters)
+        {
+            List<FireFormInterfaces.Forms2021.I_1099_B> operableItems = ExtractOperableItems(forms);
+            if (operableItems.Count == 0)
+                throw new Exception("No printable forms found");
+
+            List<List<FieldData>> printData = new List<List<FieldData>>();
+
+            foreach (FireFormInterfaces.Forms2021.I_1099_B form in operableItems)
+            {
+                // Only the concrete _1099_B type works. Any other I_1099_B gives null and fails on
+                // the next line.
+                FireFormData.Forms2021._1099_B formObject = form as FireFormData.Forms2021._1099_B;
+                printData.Add(formObject.ToFieldData());
+            }
+            // With a single slot, both modes give one page per recipient with identical field
+            // names, so FormKind has no effect on the output.
+            List<List<FieldData>> filledData = FillFormsData(printData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
+
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            Stream stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
+
+            Generate G = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CreateTestPage);
+            foreach(List<FieldData> data in filledData)
+                G.ApplyDataToPage(data);
+
+            // The PDF is loaded fully into memory, so the temp file can be deleted before the
+            // stream is returned.
+            string tempFileName = Path.GetTempFileName();
+            G.Save(tempFileName);
+            MemoryStream ms = new MemoryStream(File.ReadAllBytes(tempFileName));
+            ms.Position = 0;
+            File.Delete(tempFileName);
+            return ms;
+        }
+
+        public void Print(List<object> forms, PrintParameters parameters)
+        {
+            List<FireFormInterfaces.Forms2021.I_1099_B> operableItems = ExtractOperableItems(forms);
+            if (operableItems.Count == 0)
+                throw new Exception("No printable forms found");
+
+            List<List<FieldData>> printData = new List<List<FieldData>>();
+
+            foreach (FireFormInterfaces.Forms2021.I_1099_B form in operableItems)
+            {
+                FireFormData.Forms2021._1099_B formObject = form as FireFormData.Forms2021._1099_B;
+                printData.Add(formObject.ToFieldData());
+            }
+            List<List<FieldData>> filledData = FillFormsData(printData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Recipient);
+
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            Stream stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
+
+            Generate G = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CreateTestPage);
+            foreach (List<FieldData> data in filledData)
+                G.ApplyDataToPage(data);
+
+            List<string> pages = G.SaveToFiles();
+            Render render = new Render(pages, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
+        }
+
+        /// <summary>
+        /// Returns one field list per page. A name with "#" gets the slot number added, so "A#"
+        /// becomes "A#1". Names without "#" are kept unchanged.
+        /// </summary>
+        private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage)
+        {
+            List<List<FieldData>> retVal = new List<List<FieldData>>();
+
+            if (sameRecipientPerPage)
+            {
+                //printData is a list of recipients
+                foreach (List<FieldData> recipientData in data)
+                {
+                    List<FieldData> dataToPrint = new List<FieldData>();
+                    for (int j = 1; j <= numberOfFormsPerPage; j++)
+                    {
+                        foreach (FieldData field in recipientData)
+                        {
+                            // Renaming the clone keeps the field in recipientData unchanged for
+                            // the next slot.
+                            FieldData clone = field.Clone();
+                            if (clone.Name.Contains("#"))
+                                clone.Name = clone.Name + j;
+                            dataToPrint.Add(clone);
+                        }
+                    }
+                    retVal.Add(dataToPrint);
+                }
+            }
+            else
+            {
+                //post all recipient data one after the other
+                int recipientCount = 1;
+                List<FieldData> dataToPrint = new List<FieldData>();
+                foreach (List<FieldData> recipientData in data)
+                {
+                    foreach (FieldData field in recipientData)
+                    {
+                        FieldData clone = field.Clone();
+                        if (clone.Name.Contains("#"))
+                            clone.Name = clone.Name + recipientCount;
+                        dataToPrint.Add(clone);
+                    }
+                    // This is true for every recipient when numberOfFormsPerPage is 1. Each page
+                    // is then closed at once, and the final check below adds nothing.
+                    if (recipientCount >= numberOfFormsPerPage)
+                    {
+                        retVal.Add(dataToPrint);
+                        // This goes back to 0 so the increment below makes it 1 for the next page.
+                        recipientCount = 0;
+                        dataToPrint = new List<FieldData>();
+                    }
+                    recipientCount++;
+                }
+                // This only matters when a page has more than one slot.
+                if (dataToPrint.Count > 0)
+                    retVal.Add(dataToPrint);
+            }
+            return retVal;
+        }
+    }
+}
