@@ -4,14 +4,13 @@ using System.Linq;
 using System.IO;
 using System.Data;
 using System.Reflection;
-using WelmeTixInterfaces;
-using WelmeTix2021_Interfaces;
-using WelmeTixInterfaces.Forms2021;
-using WelmeTixData.Forms2021;
+using FireFormInterfaces;
+using FireFormInterfaces.Forms2021;
+using FireFormData.Forms2021;
 
 
 using System.Drawing.Printing;
-using LanviLorNet;
+using LanviLor;
 namespace LanviLor.Forms2021
 {
     // *********************************************** Form Copies **************************************************************

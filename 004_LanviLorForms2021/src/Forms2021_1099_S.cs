@@ -1,6 +1,6 @@
-using WelmeTixInterfaces.Forms2021;
-using WelmeTixData.Forms2021;
-using WelmeTixInterfaces;
+using FireFormInterfaces.Forms2021;
+using FireFormData.Forms2021;
+using FireFormInterfaces;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Win32;
 
 
-using FireFormCode;
 using System.IO;
 using System.Reflection;
 using FireFormInterfaces;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Linq;
-using FireFormCode;
 using FireFormInterfaces.Forms2021;
 using FireFormData.Forms2021;
 namespace LanviLor.Forms2021

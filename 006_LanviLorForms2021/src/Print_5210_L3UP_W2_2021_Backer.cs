@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using FireFormData;
 using FireFormInterfaces.Forms2021;
-using FireFormCode;
 
 namespace LanviLor.Forms2021
 {

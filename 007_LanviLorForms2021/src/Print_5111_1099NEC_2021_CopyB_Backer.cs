@@ -5,7 +5,6 @@ using FireFormInterfaces;
 using FireFormInterfaces.Forms2021;
 using FireFormData.Forms2021;
 using System.Linq;
-using Dalvalix.RenderPDF;
 using System.Reflection;
 using System.IO;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.IO;
-using FireFormCode;
 using FireFormInterfaces;
 using FireFormInterfaces.Forms2021;
 

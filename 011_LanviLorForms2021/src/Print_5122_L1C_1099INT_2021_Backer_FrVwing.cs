@@ -62,7 +62,7 @@ namespace LanviLor.Forms2021
             var assembly = Assembly.GetExecutingAssembly();
             // Returns null if no embedded resource has this logical name.
             var resStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var g = new Helper.Standardized.Generate(resStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.InkSaver);
+            var g = new Generate(resStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.InkSaver);
             foreach (var d in whn_data)
             {
                 g.ApplyDataToPage(d);
@@ -100,7 +100,7 @@ namespace LanviLor.Forms2021
             //Fill in the info
             var assembly = Assembly.GetExecutingAssembly();
             var resStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var g = new Helper.Standardized.Generate(resStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.InkSaver);
+            var g = new Generate(resStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.InkSaver);
             foreach (var d in whn_data)
             {
                 g.ApplyDataToPage(d);

@@ -7,10 +7,7 @@ using System.Reflection;
 
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using iTextSharp.xtra;
 
-using FireFormCode;
-using PSD.Importers.Pdf;
 using FireFormInterfaces;
 using FireFormInterfaces.Forms2021;
 

@@ -4,21 +4,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Reflection;
-using iText.Forms;
-using iText.Kernel.Geom;
-using iText.Kernel.Pdf;
-using iText.Kernel;
-using iText.Pdfa;
-using iText.Layout.Element;
-using iText.Layout.Font;
-using iText.Layout.Properties;
-using iText.Layout;
-using fillablePDF;
 using FireFormInterfaces;
 using FireFormInterfaces.Forms2021;
 using FireFormData;
 using FireFormData.Forms2021;
-using FireFormCode;
 
 
 namespace LanviLor.Forms2021
@@ -77,7 +66,7 @@ namespace LanviLor.Forms2021
             // manifest name of the template.
             Stream myStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var generator = new fillablePDF.Generate(myStream, parameters.IsDraft, 
+            var generator = new Generate(myStream, parameters.IsDraft, 
                                              parameters.PrintType == PrintParameters.PrintTypeEnum.IRSEfile);
 
             // Create all the forms in the output pdf
@@ -127,7 +116,7 @@ namespace LanviLor.Forms2021
             Assembly assembly = Assembly.GetExecutingAssembly();
             Stream myStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var generator = new fillablePDF.Generate(myStream, parameters.IsDraft, 
+            var generator = new Generate(myStream, parameters.IsDraft, 
                                              parameters.PrintType == PrintParameters.PrintTypeEnum.IRSEfile);
 
             // Create all the forms in the output pdf
@@ -139,7 +128,7 @@ namespace LanviLor.Forms2021
 
             var names = generator.SaveToFiles();
 
-            var renderer = new fillablePDF.Render(names, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            var renderer = new Render(names, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             renderer.PrintPdf();
         }
 
