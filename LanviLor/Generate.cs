@@ -85,6 +85,8 @@ namespace LanviLor
                 foreach (byte[] page in pages)
                 {
                     var reader = new PdfReader(page);
+                    // The flattened page keeps an emptied form; copied along, it would leave a
+                    // reference to an object the copy does not write.
                     reader.Catalog.Remove(PdfName.Acroform);
                     copy.AddPage(copy.GetImportedPage(reader, 1));
                     reader.Close();
