@@ -23,7 +23,8 @@ namespace LanviLor.Forms2021.Tests
         /// <summary>
         /// As a host calls it: FormKind 0 gives each record a page of its own in every slot,
         /// DifferentRecipientsPerPage puts consecutive records in consecutive slots, Print sends the same
-        /// pages as one job, and a batch without a record of the layout's type is refused.
+        /// pages as one job, PrintType 0 labels every slot and PrePrintedForm none, and a batch without
+        /// a record of the layout's type is refused.
         /// </summary>
         [Theory, MemberData(nameof(AllLayouts))]
         public void EveryLayoutFillsItsTemplateAndPrints(string name)
@@ -46,6 +47,14 @@ namespace LanviLor.Forms2021.Tests
 
             string job = PrintJob(() => layout.Print(records.Cast<object>().ToList(), new PrintParameters()));
             Assert.Equal(Pdf.Pages(pdf).Select(p => p.Text), Pdf.Pages(File.ReadAllBytes(job)).Select(p => p.Text));
+
+            string label = records[0].Fields.Keys.First().TrimEnd('#');
+            Assert.Equal(slots, Pdf.Find(Pdf.Pages(pdf)[0], label).Count);
+            var prePrinted = new PrintParameters { PrintType = PrintTypeEnum.PrePrintedForm };
+            pages = Pdf.Pages(Pdf.ToPdf(layout, records, prePrinted));
+            Assert.Empty(Pdf.Find(pages[0], label));
+            job = PrintJob(() => layout.Print(records.Cast<object>().ToList(), prePrinted));
+            Assert.Equal(pages.Select(p => p.Text), Pdf.Pages(File.ReadAllBytes(job)).Select(p => p.Text));
 
             var other = new List<object> { Pdf.FormType(type) == "W-2" ? new _1096() : new W_2() };
             Assert.Equal("No printable forms found", Assert.Throws<Exception>(() => layout.PrintToPDF(other, new PrintParameters())).Message);
