@@ -39,6 +39,8 @@ namespace LanviLor.Forms2021.Tests
             Assert.Equal(3, pages.Count);
             for (int r = 0; r < 3; r++)
                 AssertInSlots(pages[r], records[r], Enumerable.Range(1, slots), slots);
+            string label = records[0].Fields.Keys.First().TrimEnd('#');
+            Assert.Equal(slots, Pdf.Find(pages[0], label).Count);
 
             pages = Pdf.Pages(Pdf.ToPdf(layout, records, new PrintParameters { FormKind = FormKindEnum.DifferentRecipientsPerPage }));
             Assert.Equal(slots == 0 ? 3 : (3 + slots - 1) / slots, pages.Count);
@@ -48,8 +50,6 @@ namespace LanviLor.Forms2021.Tests
             string job = PrintJob(() => layout.Print(records.Cast<object>().ToList(), new PrintParameters()));
             Assert.Equal(Pdf.Pages(pdf).Select(p => p.Text), Pdf.Pages(File.ReadAllBytes(job)).Select(p => p.Text));
 
-            string label = records[0].Fields.Keys.First().TrimEnd('#');
-            Assert.Equal(slots, Pdf.Find(Pdf.Pages(pdf)[0], label).Count);
             var prePrinted = new PrintParameters { PrintType = PrintTypeEnum.PrePrintedForm };
             pages = Pdf.Pages(Pdf.ToPdf(layout, records, prePrinted));
             Assert.Empty(Pdf.Find(pages[0], label));
