@@ -33,11 +33,10 @@ namespace LanviLor.Forms2021
         public List<I_1099_DIV> ExtractOperableItems(List<object> objects)
         {
             Type typeOfItem = typeof(I_1099_DIV);
-            List<I_1099_DIV> extractedItems = objects
+            return objects
                 .Where(q => typeOfItem.IsAssignableFrom(q.GetType()))
                 .Select(q => (I_1099_DIV)q)
                 .ToList();
-            return extractedItems;
         }
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
         {
@@ -116,7 +115,7 @@ namespace LanviLor.Forms2021
                 {
                     List<FieldData> formData = new List<FieldData>();
 
-                    for (int fields_index = 1; fields_index <= numberOfFormsPerPage; fields_index++)
+                    for (int slot = 1; slot <= numberOfFormsPerPage; slot++)
                     {
                         foreach (FieldData field in form)
                         {
@@ -125,7 +124,7 @@ namespace LanviLor.Forms2021
                             FieldData copy = field.Clone();
 
                             if (copy.Name.Contains("#"))
-                                copy.Name += fields_index;
+                                copy.Name += slot;
 
                             formData.Add(copy);
                         }
