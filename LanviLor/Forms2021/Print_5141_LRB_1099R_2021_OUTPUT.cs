@@ -13,7 +13,7 @@ namespace LanviLor.Forms2021
 	/// template is actually read from.
 	/// </summary>
 	[FormType("1099-R")]
-	[FormYear((short)2021)]
+	[FormYear(2021)]
 	[Print("5141_LRB-1099R-2021-OUTPUT.pdf")]
 	public class Print_5141_LRB_1099R_2021_OUTPUT : IPrint
 	{
@@ -27,8 +27,7 @@ namespace LanviLor.Forms2021
 		public List<FireFormInterfaces.Forms2021.I_1099_R> ExtractOperableItems(List<object> objects)
 	    {
 	        Type t = typeof(FireFormInterfaces.Forms2021.I_1099_R);
-	        var items = objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2021.I_1099_R)q).ToList();
-	        return items;
+	        return objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2021.I_1099_R)q).ToList();
 	    }
 
 	    public Stream PrintToPDF(List<object> forms,PrintParameters parameters)
@@ -41,27 +40,27 @@ namespace LanviLor.Forms2021
 	        }
 	        
 	        var formsData = new List<List<FieldData>>();
-	        foreach(var outterform in items)
+	        foreach(var item in items)
 	        {
-	            var form = outterform as FireFormData.Forms2021._1099_R;
+	            var form = item as FireFormData.Forms2021._1099_R;
 	            formsData.Add(form.ToFieldData());
 	        }
 	        
 	        // Puts two copies on each page. In per-recipient mode both copies on a page belong to
 	        // the same recipient.
-	        var pagesData = FillFormsData(formsData,2,parameters.FormKind == PrintParameters.FormKindEnum.FillPerRecipientPerPage);
+	        var pagesData = FillFormsData(formsData,FORMS_PER_PAGE,parameters.FormKind == PrintParameters.FormKindEnum.FillPerRecipientPerPage);
 			var assembly = Assembly.GetExecutingAssembly();
 			Stream res = assembly.GetManifestResourceStream(RESOURCE_NAME);
 	        
-	        Generate render = new Generate(res,parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Physical);
+	        Generate generate = new Generate(res,parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Physical);
 	        foreach(var pageData in pagesData)
 	        {
-	            render.ApplyDataToPage(pageData);
+	            generate.ApplyDataToPage(pageData);
 	        }
 	        // The document is saved to a temp file and its bytes copied into memory so the file
 	        // can be deleted before returning. The caller owns the returned stream.
 	        string outPath = System.IO.Path.GetTempFileName();	        
-	        render.Save(outPath);
+	        generate.Save(outPath);
 	        
 	        MemoryStream stream = new MemoryStream(System.IO.File.ReadAllBytes(outPath));
 	        stream.Position = 0;
@@ -79,23 +78,23 @@ namespace LanviLor.Forms2021
 	        }
 	        
 	        var formsData = new List<List<FieldData>>();
-	        foreach(var outterform in items)
+	        foreach(var item in items)
 	        {
-	            var form = outterform as FireFormData.Forms2021._1099_R;
+	            var form = item as FireFormData.Forms2021._1099_R;
 	            formsData.Add(form.ToFieldData());
 	        }
 
-	        var pagesData = FillFormsData(formsData,2,parameters.FormKind == PrintParameters.FormKindEnum.FillPerRecipientPerPage);
+	        var pagesData = FillFormsData(formsData,FORMS_PER_PAGE,parameters.FormKind == PrintParameters.FormKindEnum.FillPerRecipientPerPage);
 			var assembly = Assembly.GetExecutingAssembly();
 			Stream res = assembly.GetManifestResourceStream(RESOURCE_NAME);
 	        
-	        Generate render = new Generate(res,parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Physical);
+	        Generate generate = new Generate(res,parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Physical);
 	        foreach(var pageData in pagesData)
 	        {
-	            render.ApplyDataToPage(pageData);
+	            generate.ApplyDataToPage(pageData);
 	        }
 	        
-	        var tempFiles = render.SaveToFiles();
+	        var tempFiles = generate.SaveToFiles();
 	        // The offsets shift the output so it lines up with pre-printed stock.
 	        Render pdfRenderer = new Render(tempFiles,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
 	        pdfRenderer.PrintPdf();
@@ -134,9 +133,9 @@ namespace LanviLor.Forms2021
 			}
 			else
 			{
-				// page is the 1-based slot on the current page. With 5 forms at 2 per page, the
+				// slot numbers the forms on the current page from 1. With 5 forms at 2 per page, the
 				// pages hold 2, 2 and 1 forms.
-				int page = 1;
+				int slot = 1;
 				List<FieldData> thisPageFields = new List<FieldData>();
 				foreach(var recipientForm in data)
 				{
@@ -145,20 +144,20 @@ namespace LanviLor.Forms2021
 						FieldData newData = recipientField.Clone();
 						if (newData.Name.Contains("#"))
 						{
-							newData.Name = newData.Name + page.ToString();
+							newData.Name = newData.Name + slot.ToString();
 						}
 						thisPageFields.Add( newData);
 					}
 					
-					if (page >= numberOfFormsPerPage)
+					if (slot >= numberOfFormsPerPage)
 	                {
 	                    retForms.Add(thisPageFields);
-	                    // Set to 0, not 1, because the page++ below brings it to 1 for the next
+	                    // Set to 0, not 1, because the slot++ below brings it to 1 for the next
 	                    // form.
-	                    page = 0;
+	                    slot = 0;
 	                    thisPageFields = new List<FieldData>();
 	                }
-					page++;
+					slot++;
 				}
 				// Flushes a partly filled last page. After an exact fill the list was just reset
 				// and is empty, so no blank page is added.

@@ -4,7 +4,6 @@ using System.Linq;
 using System.IO;
 using System.Reflection;
 using FireFormInterfaces;
-using LanviLor.Forms2021;
 using FireFormInterfaces.Forms2021;
 
 namespace LanviLor.Forms2021
@@ -55,16 +54,16 @@ namespace LanviLor.Forms2021
             Assembly myAssembly = Assembly.GetExecutingAssembly();
             Stream resource = myAssembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var g = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.DISPLAY_HIDE_DATA);
+            var generate = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.DISPLAY_HIDE_DATA);
            
             foreach (var row in filledUpData)
-                g.ApplyDataToPage(row);
+                generate.ApplyDataToPage(row);
 
 
             // Generate saves to a path, so the PDF is copied into memory and the temp file is
             // removed before the caller gets the stream.
             string tempFilename = Path.GetTempFileName();
-            g.Save(tempFilename);
+            generate.Save(tempFilename);
 
             MemoryStream ms = new MemoryStream(File.ReadAllBytes(tempFilename));
             ms.Position = 0;
@@ -98,14 +97,14 @@ namespace LanviLor.Forms2021
             Assembly myAssembly = Assembly.GetExecutingAssembly();
             Stream resource = myAssembly.GetManifestResourceStream(RESOURCE_NAME);
             
-            var g = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.DISPLAY_HIDE_DATA);
+            var generate = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.DISPLAY_HIDE_DATA);
 
 
             foreach (var row in filledUpData)
-                g.ApplyDataToPage(row);
+                generate.ApplyDataToPage(row);
 
 
-            var pdfs = g.SaveToFiles();
+            var pdfs = generate.SaveToFiles();
 
             var renderer = new Render(pdfs, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             renderer.PrintPdf();
