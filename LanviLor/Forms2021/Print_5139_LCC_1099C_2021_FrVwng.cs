@@ -35,10 +35,8 @@ namespace LanviLor.Forms2021
         {
             Type type = typeof(I_1099_C);
 
-            var clearForms = objects.Where(q => type.IsAssignableFrom(q.GetType()))
+            return objects.Where(q => type.IsAssignableFrom(q.GetType()))
                 .Select(q => (I_1099_C)q).ToList();
-
-            return clearForms;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)

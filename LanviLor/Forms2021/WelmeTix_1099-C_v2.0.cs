@@ -34,8 +34,7 @@ namespace LanviLor.Forms2021
             Type type = typeof(I_1099_C);
             // IsAssignableFrom keeps implementers and subclasses and drops everything else without
             // error. A null entry in objects makes GetType throw.
-            var items = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q=>(I_1099_C)q).ToList();
-            return items;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q=>(I_1099_C)q).ToList();
         }
         /// <summary>
         /// Builds the whole PDF for the given forms and returns it as a stream positioned at the
@@ -125,10 +124,10 @@ namespace LanviLor.Forms2021
                 generate.ApplyDataToPage(singleData);
             }
             //save document
-            var lists = generate.SaveToFiles();
+            var files = generate.SaveToFiles();
             // The pre-printed offset and size offset are passed through unchanged, so the output
             // position depends only on these parameters.
-            Render render = new Render(lists,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
+            Render render = new Render(files,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
             render.PrintPdf();
         }
 
@@ -239,8 +238,7 @@ namespace LanviLor.Forms2021
         public List<I_1099_C> ExtractOperableItems(List<object> objects)
         {
             Type type = typeof(I_1099_C);
-            var items = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q=>(I_1099_C)q).ToList();
-            return items;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q=>(I_1099_C)q).ToList();
         }
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
         {
@@ -309,8 +307,8 @@ namespace LanviLor.Forms2021
                 generate.ApplyDataToPage(singleData);
             }
             //save document
-            var lists = generate.SaveToFiles();
-            Render render = new Render(lists,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
+            var files = generate.SaveToFiles();
+            Render render = new Render(files,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
             render.PrintPdf();
         }
 
@@ -391,8 +389,7 @@ namespace LanviLor.Forms2021
         public List<I_1099_C> ExtractOperableItems(List<object> objects)
         {
             Type type = typeof(I_1099_C);
-            var items = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q=>(I_1099_C)q).ToList();
-            return items;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q=>(I_1099_C)q).ToList();
         }
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
         {
@@ -458,8 +455,8 @@ namespace LanviLor.Forms2021
                 generate.ApplyDataToPage(singleData);
             }
             //save document
-            var lists = generate.SaveToFiles();
-            Render render = new Render(lists,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
+            var files = generate.SaveToFiles();
+            Render render = new Render(files,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
             render.PrintPdf();
         }
 
@@ -541,8 +538,7 @@ namespace LanviLor.Forms2021
         public List<I_1099_C> ExtractOperableItems(List<object> objects)
         {
             Type type = typeof(I_1099_C);
-            var items = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_C)q).ToList();
-            return items;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_C)q).ToList();
         }
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
         {
@@ -608,8 +604,8 @@ namespace LanviLor.Forms2021
                 generate.ApplyDataToPage(singleData);
             }
             //save document
-            var lists = generate.SaveToFiles();
-            Render render = new Render(lists,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
+            var files = generate.SaveToFiles();
+            Render render = new Render(files,parameters.PrePrintedOffset,parameters.PrePrintedSizeOffset);
             render.PrintPdf();
         }
 
