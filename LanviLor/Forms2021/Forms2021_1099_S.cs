@@ -26,8 +26,7 @@ namespace LanviLor.Forms2021
             var objectType = typeof(I_1099_S);
             // Only items implementing I_1099_S are kept, in their original order, and other
             // objects are dropped silently. A null entry throws NullReferenceException at GetType.
-            var result = objects.Where(q => objectType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_S)q).ToList();
-            return result;
+            return objects.Where(q => objectType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_S)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -48,25 +47,25 @@ namespace LanviLor.Forms2021
             }
             // Both modes use the same page size. The flag only decides whether one recipient
             // repeats across the page or different recipients share it.
-            var formsImpotentData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
+            var pagesData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
 
             var assembly = Assembly.GetExecutingAssembly();
             // The name must match the embedded resource's manifest name exactly. If it does not,
             // GetManifestResourceStream returns null.
-            var resourses = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
             // The draft flag and the Checking print type are passed to Generate, so the same data
             // can come out as a draft or an alignment check.
-            var pdf = new Generate(resourses, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
-            foreach (var item in formsImpotentData)
+            var generate = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
+            foreach (var item in pagesData)
             {
                 // Each entry becomes one page, filled in the order FillFormsData produced.
-                pdf.ApplyDataToPage(item);
+                generate.ApplyDataToPage(item);
             }
             // Generate saves to a path, so the PDF goes through a temp file. The bytes are read
             // back into memory before the file is deleted, which keeps the returned stream valid
             // once the file is gone.
             var tempfile = System.IO.Path.GetTempFileName();
-            pdf.Save(tempfile);
+            generate.Save(tempfile);
             var result = new MemoryStream(System.IO.File.ReadAllBytes(tempfile));
             // The caller reads from the start of the stream without seeking.
             result.Position = 0;
@@ -81,28 +80,28 @@ namespace LanviLor.Forms2021
             {
                 throw new Exception("No printable forms found");
             }
-            Render print;
+            Render render;
             var formsData = new List<List<FieldData>>();
             foreach (var item in resultForms)
             {
                 var form = item as _1099_S;
                 formsData.Add(form.ToFieldData());
             }
-            var formsImpotentData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
+            var pagesData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resourses = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var pdf = new Generate(resourses, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
-            foreach (var item in formsImpotentData)
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var generate = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
+            foreach (var item in pagesData)
             {
-                pdf.ApplyDataToPage(item);
+                generate.ApplyDataToPage(item);
             }
             // Printing goes through saved files, not the stream path. The Render step then applies
             // the pre-printed offsets from the parameters.
-            var filesToPrint = pdf.SaveToFiles();
+            var filesToPrint = generate.SaveToFiles();
 
-            print = new Render(filesToPrint, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            print.PrintPdf();
+            render = new Render(filesToPrint, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
 
         /// <summary>
@@ -117,59 +116,59 @@ namespace LanviLor.Forms2021
             {
                 foreach (var item in data)
                 {
-                    var _output = new List<FieldData>();
+                    var pageData = new List<FieldData>();
                     // In single-recipient mode each form fills every slot of its own page. Two
                     // forms with 3 slots give two pages, each holding three suffixed copies, 1 to
                     // 3, of one form's fields.
-                    for (int self_index = 1; self_index <= numberOfFormsPerPage; self_index++)
+                    for (int slot = 1; slot <= numberOfFormsPerPage; slot++)
                     {
-                        foreach (var data2 in item)
+                        foreach (var field in item)
                         {
                             // The source field is cloned because the same FieldData is reused for
                             // every copy. Renaming it in place would stack suffixes, so "Amount#"
                             // would become "Amount#12" on the second copy instead of "Amount#2".
-                            var copyData = data2.Clone();
+                            var copyData = field.Clone();
                             // Only names containing "#" are numbered per slot, so "Amount#" on
                             // slot 2 becomes "Amount#2". Fields without "#" keep their name and
                             // are added once per copy under that same name.
                             if (copyData.Name.Contains("#"))
                             {
-                                copyData.Name += self_index;
+                                copyData.Name += slot;
                             }
-                            _output.Add(copyData);
+                            pageData.Add(copyData);
                         }
                     }
-                    output.Add(_output);
+                    output.Add(pageData);
                 }
             }
             else
             {
-                int self_index = 1;
+                int slot = 1;
                 List<FieldData> pageData = new List<FieldData>();
 
                 foreach (var item in data)
                 {
-                    foreach (var data2 in item)
+                    foreach (var field in item)
                     {
-                        var copyData = data2.Clone();
+                        var copyData = field.Clone();
                         if (copyData.Name.Contains("#"))
                         {
-                            copyData.Name += self_index;
+                            copyData.Name += slot;
                         }
                         pageData.Add(copyData);
                     }
                     // With numberOfFormsPerPage of 0 or 1 this is true for every form, so each
                     // form gets its own page with suffix 1.
-                    if (self_index >= numberOfFormsPerPage)
+                    if (slot >= numberOfFormsPerPage)
                     {
                         output.Add(pageData);
                         // Resetting to 0 and letting the increment below bring it back to 1 starts
                         // the next page at suffix 1. With 7 forms and 3 per page, the pages hold
                         // forms 1–3, 4–6 and 7, and form 7 gets suffix 1.
-                        self_index = 0;
+                        slot = 0;
                         pageData = new List<FieldData>();
                     }
-                    self_index++;
+                    slot++;
                 }
                 // A partly filled last page is still emitted. An empty list is never added,
                 // because the page is flushed only after a form has been appended.
@@ -196,8 +195,7 @@ namespace LanviLor.Forms2021
         public List<I_1099_S> ExtractOperableItems(List<object> objects)
         {
             var objectType = typeof(I_1099_S);
-            var result = objects.Where(q => objectType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_S)q).ToList();
-            return result;
+            return objects.Where(q => objectType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_S)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -214,17 +212,17 @@ namespace LanviLor.Forms2021
                 var form = item as _1099_S;
                 formsData.Add(form.ToFieldData());
             }
-            var formsImpotentData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
+            var pagesData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resourses = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var pdf = new Generate(resourses, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
-            foreach (var item in formsImpotentData)
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var generate = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
+            foreach (var item in pagesData)
             {
-                pdf.ApplyDataToPage(item);
+                generate.ApplyDataToPage(item);
             }
             var tempfile = System.IO.Path.GetTempFileName();
-            pdf.Save(tempfile);
+            generate.Save(tempfile);
             var result = new MemoryStream(System.IO.File.ReadAllBytes(tempfile));
             result.Position = 0;
             System.IO.File.Delete(tempfile);
@@ -238,26 +236,26 @@ namespace LanviLor.Forms2021
             {
                 throw new Exception("No printable forms found");
             }
-            Render print;
+            Render render;
             var formsData = new List<List<FieldData>>();
             foreach (var item in resultForms)
             {
                 var form = item as _1099_S;
                 formsData.Add(form.ToFieldData());
             }
-            var formsImpotentData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
+            var pagesData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resourses = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var pdf = new Generate(resourses, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
-            foreach (var item in formsImpotentData)
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var generate = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
+            foreach (var item in pagesData)
             {
-                pdf.ApplyDataToPage(item);
+                generate.ApplyDataToPage(item);
             }
-            var filesToPrint = pdf.SaveToFiles();
+            var filesToPrint = generate.SaveToFiles();
 
-            print = new Render(filesToPrint, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            print.PrintPdf();
+            render = new Render(filesToPrint, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
 
         private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage)
@@ -268,45 +266,45 @@ namespace LanviLor.Forms2021
             {
                 foreach (var item in data)
                 {
-                    var _output = new List<FieldData>();
-                    for (int self_index = 1; self_index <= numberOfFormsPerPage; self_index++)
+                    var pageData = new List<FieldData>();
+                    for (int slot = 1; slot <= numberOfFormsPerPage; slot++)
                     {
-                        foreach (var data2 in item)
+                        foreach (var field in item)
                         {
-                            var copyData = data2.Clone();
+                            var copyData = field.Clone();
                             if (copyData.Name.Contains("#"))
                             {
-                                copyData.Name += self_index;
+                                copyData.Name += slot;
                             }
-                            _output.Add(copyData);
+                            pageData.Add(copyData);
                         }
                     }
-                    output.Add(_output);
+                    output.Add(pageData);
                 }
             }
             else
             {
-                int self_index = 1;
+                int slot = 1;
                 List<FieldData> pageData = new List<FieldData>();
 
                 foreach (var item in data)
                 {
-                    foreach (var data2 in item)
+                    foreach (var field in item)
                     {
-                        var copyData = data2.Clone();
+                        var copyData = field.Clone();
                         if (copyData.Name.Contains("#"))
                         {
-                            copyData.Name += self_index;
+                            copyData.Name += slot;
                         }
                         pageData.Add(copyData);
                     }
-                    if (self_index >= numberOfFormsPerPage)
+                    if (slot >= numberOfFormsPerPage)
                     {
                         output.Add(pageData);
-                        self_index = 0;
+                        slot = 0;
                         pageData = new List<FieldData>();
                     }
-                    self_index++;
+                    slot++;
                 }
                 if (pageData.Count > 0)
                 {
@@ -330,8 +328,7 @@ namespace LanviLor.Forms2021
         public List<I_1099_S> ExtractOperableItems(List<object> objects)
         {
             var objectType = typeof(I_1099_S);
-            var result = objects.Where(q => objectType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_S)q).ToList();
-            return result;
+            return objects.Where(q => objectType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_S)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -348,17 +345,17 @@ namespace LanviLor.Forms2021
                 var form = item as _1099_S;
                 formsData.Add(form.ToFieldData());
             }
-            var formsImpotentData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
+            var pagesData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resourses = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var pdf = new Generate(resourses, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
-            foreach (var item in formsImpotentData)
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var generate = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
+            foreach (var item in pagesData)
             {
-                pdf.ApplyDataToPage(item);
+                generate.ApplyDataToPage(item);
             }
             var tempfile = System.IO.Path.GetTempFileName();
-            pdf.Save(tempfile);
+            generate.Save(tempfile);
             var result = new MemoryStream(System.IO.File.ReadAllBytes(tempfile));
             result.Position = 0;
             System.IO.File.Delete(tempfile);
@@ -372,26 +369,26 @@ namespace LanviLor.Forms2021
             {
                 throw new Exception("No printable forms found");
             }
-            Render print;
+            Render render;
             var formsData = new List<List<FieldData>>();
             foreach (var item in resultForms)
             {
                 var form = item as _1099_S;
                 formsData.Add(form.ToFieldData());
             }
-            var formsImpotentData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
+            var pagesData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resourses = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var pdf = new Generate(resourses, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
-            foreach (var item in formsImpotentData)
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var generate = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
+            foreach (var item in pagesData)
             {
-                pdf.ApplyDataToPage(item);
+                generate.ApplyDataToPage(item);
             }
-            var filesToPrint = pdf.SaveToFiles();
+            var filesToPrint = generate.SaveToFiles();
 
-            print = new Render(filesToPrint, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            print.PrintPdf();
+            render = new Render(filesToPrint, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
 
         private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage)
@@ -402,45 +399,45 @@ namespace LanviLor.Forms2021
             {
                 foreach (var item in data)
                 {
-                    var _output = new List<FieldData>();
-                    for (int self_index = 1; self_index <= numberOfFormsPerPage; self_index++)
+                    var pageData = new List<FieldData>();
+                    for (int slot = 1; slot <= numberOfFormsPerPage; slot++)
                     {
-                        foreach (var data2 in item)
+                        foreach (var field in item)
                         {
-                            var copyData = data2.Clone();
+                            var copyData = field.Clone();
                             if (copyData.Name.Contains("#"))
                             {
-                                copyData.Name += self_index;
+                                copyData.Name += slot;
                             }
-                            _output.Add(copyData);
+                            pageData.Add(copyData);
                         }
                     }
-                    output.Add(_output);
+                    output.Add(pageData);
                 }
             }
             else
             {
-                int self_index = 1;
+                int slot = 1;
                 List<FieldData> pageData = new List<FieldData>();
 
                 foreach (var item in data)
                 {
-                    foreach (var data2 in item)
+                    foreach (var field in item)
                     {
-                        var copyData = data2.Clone();
+                        var copyData = field.Clone();
                         if (copyData.Name.Contains("#"))
                         {
-                            copyData.Name += self_index;
+                            copyData.Name += slot;
                         }
                         pageData.Add(copyData);
                     }
-                    if (self_index >= numberOfFormsPerPage)
+                    if (slot >= numberOfFormsPerPage)
                     {
                         output.Add(pageData);
-                        self_index = 0;
+                        slot = 0;
                         pageData = new List<FieldData>();
                     }
-                    self_index++;
+                    slot++;
                 }
                 if (pageData.Count > 0)
                 {
@@ -465,8 +462,7 @@ namespace LanviLor.Forms2021
         public List<I_1099_S> ExtractOperableItems(List<object> objects)
         {
             var objectType = typeof(I_1099_S);
-            var result = objects.Where(q => objectType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_S)q).ToList();
-            return result;
+            return objects.Where(q => objectType.IsAssignableFrom(q.GetType())).Select(q => (I_1099_S)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -483,17 +479,17 @@ namespace LanviLor.Forms2021
                 var form = item as _1099_S;
                 formsData.Add(form.ToFieldData());
             }
-            var formsImpotentData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
+            var pagesData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resourses = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var pdf = new Generate(resourses, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
-            foreach (var item in formsImpotentData)
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var generate = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
+            foreach (var item in pagesData)
             {
-                pdf.ApplyDataToPage(item);
+                generate.ApplyDataToPage(item);
             }
             var tempfile = System.IO.Path.GetTempFileName();
-            pdf.Save(tempfile);
+            generate.Save(tempfile);
             var result = new MemoryStream(System.IO.File.ReadAllBytes(tempfile));
             result.Position = 0;
             System.IO.File.Delete(tempfile);
@@ -507,26 +503,26 @@ namespace LanviLor.Forms2021
             {
                 throw new Exception("No printable forms found");
             }
-            Render print;
+            Render render;
             var formsData = new List<List<FieldData>>();
             foreach (var item in resultForms)
             {
                 var form = item as _1099_S;
                 formsData.Add(form.ToFieldData());
             }
-            var formsImpotentData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
+            var pagesData = FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SingleRecipientCopies);
 
             var assembly = Assembly.GetExecutingAssembly();
-            var resourses = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var pdf = new Generate(resourses, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
-            foreach (var item in formsImpotentData)
+            var resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var generate = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Checking);
+            foreach (var item in pagesData)
             {
-                pdf.ApplyDataToPage(item);
+                generate.ApplyDataToPage(item);
             }
-            var filesToPrint = pdf.SaveToFiles();
+            var filesToPrint = generate.SaveToFiles();
 
-            print = new Render(filesToPrint, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            print.PrintPdf();
+            render = new Render(filesToPrint, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
 
         private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numberOfFormsPerPage, bool sameRecipientPerPage)
@@ -537,45 +533,45 @@ namespace LanviLor.Forms2021
             {
                 foreach (var item in data)
                 {
-                    var _output = new List<FieldData>();
-                    for (int self_index = 1; self_index <= numberOfFormsPerPage; self_index++)
+                    var pageData = new List<FieldData>();
+                    for (int slot = 1; slot <= numberOfFormsPerPage; slot++)
                     {
-                        foreach (var data2 in item)
+                        foreach (var field in item)
                         {
-                            var copyData = data2.Clone();
+                            var copyData = field.Clone();
                             if (copyData.Name.Contains("#"))
                             {
-                                copyData.Name += self_index;
+                                copyData.Name += slot;
                             }
-                            _output.Add(copyData);
+                            pageData.Add(copyData);
                         }
                     }
-                    output.Add(_output);
+                    output.Add(pageData);
                 }
             }
             else
             {
-                int self_index = 1;
+                int slot = 1;
                 List<FieldData> pageData = new List<FieldData>();
 
                 foreach (var item in data)
                 {
-                    foreach (var data2 in item)
+                    foreach (var field in item)
                     {
-                        var copyData = data2.Clone();
+                        var copyData = field.Clone();
                         if (copyData.Name.Contains("#"))
                         {
-                            copyData.Name += self_index;
+                            copyData.Name += slot;
                         }
                         pageData.Add(copyData);
                     }
-                    if (self_index >= numberOfFormsPerPage)
+                    if (slot >= numberOfFormsPerPage)
                     {
                         output.Add(pageData);
-                        self_index = 0;
+                        slot = 0;
                         pageData = new List<FieldData>();
                     }
-                    self_index++;
+                    slot++;
                 }
                 if (pageData.Count > 0)
                 {

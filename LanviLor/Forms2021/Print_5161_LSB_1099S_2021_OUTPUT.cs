@@ -35,10 +35,8 @@ namespace LanviLor.Forms2021
         {
             Type type = typeof(I_1099_S);
 
-            List<I_1099_S> selected = objects.Where(q => type.IsAssignableFrom(q.GetType()))
+            return objects.Where(q => type.IsAssignableFrom(q.GetType()))
                                      .Select(q => (I_1099_S)q).ToList();
-
-            return selected;
         }
         
         public Stream PrintToPDF(List<Object> forms, PrintParameters parameters)
@@ -55,7 +53,7 @@ namespace LanviLor.Forms2021
             {
                 // Only the concrete _1099_S type is expected. Any other I_1099_S implementation
                 // yields null from the "as" cast.
-                FireFormData.Forms2021._1099_S current = (currentForm as FireFormData.Forms2021._1099_S);
+                FireFormData.Forms2021._1099_S current = currentForm as FireFormData.Forms2021._1099_S;
                 listAllForms.Add(current.ToFieldData());
             }
          
@@ -66,10 +64,10 @@ namespace LanviLor.Forms2021
 
             Assembly assembly = Assembly.GetExecutingAssembly();
             // GetManifestResourceStream returns null when no resource of this name is embedded.
-            Stream FormStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            Stream formStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
             // The last argument is true only for the Original print type.
-            Generate gen = new Generate(FormStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Original);
+            Generate gen = new Generate(formStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Original);
             foreach (List<FieldData> form in outputData)
                 gen.ApplyDataToPage(form);
 
@@ -99,7 +97,7 @@ namespace LanviLor.Forms2021
 
             foreach (I_1099_S currentForm in operableItems)
             {
-                FireFormData.Forms2021._1099_S current = (currentForm as FireFormData.Forms2021._1099_S);
+                FireFormData.Forms2021._1099_S current = currentForm as FireFormData.Forms2021._1099_S;
                 listAllForms.Add(current.ToFieldData());
             }
 
@@ -108,16 +106,16 @@ namespace LanviLor.Forms2021
             List<List<FieldData>> outputData = FillFormsData(listAllForms, FORMS_PER_PAGE, (parameters.FormKind == PrintParameters.FormKindEnum.Informational));
 
             Assembly assembly = Assembly.GetExecutingAssembly();
-            Stream FormStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            Generate gen = new Generate(FormStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Original);
+            Stream formStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            Generate gen = new Generate(formStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Original);
             foreach (List<FieldData> form in outputData)
                 gen.ApplyDataToPage(form);
 
             // Unlike PrintToPDF, the pages go to files whose paths are handed to Render for
             // printing.
             List<string> generatedPdfs = gen.SaveToFiles();
-            Render pt = new Render(generatedPdfs, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            pt.PrintPdf();
+            Render render = new Render(generatedPdfs, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
 
         /// <summary>
@@ -130,7 +128,7 @@ namespace LanviLor.Forms2021
         {
             // Each inner list is one page. Suffixed names let the copies on a page fill distinct
             // template fields.
-            List<List<FieldData>> Output = new List<List<FieldData>>();
+            List<List<FieldData>> output = new List<List<FieldData>>();
 
             // Static
 
@@ -156,7 +154,7 @@ namespace LanviLor.Forms2021
                         }
                     }
 
-                    Output.Add(pageInfo);
+                    output.Add(pageInfo);
                 }
             }
             else
@@ -180,7 +178,7 @@ namespace LanviLor.Forms2021
                     // returns give pages of 3 and 2.
                     if (j >= numberOfFormsPerPage)
                     {
-                        Output.Add(pageInfo);
+                        output.Add(pageInfo);
                         j = 0;
                         pageInfo = new List<FieldData>();
                     }
@@ -193,11 +191,11 @@ namespace LanviLor.Forms2021
                 // divides evenly, the list is empty and nothing is added.
                 if (pageInfo.Count > 0)
                 {
-                    Output.Add(pageInfo);
+                    output.Add(pageInfo);
                 }
             }
 
-            return Output;
+            return output;
         }
     }
 }
