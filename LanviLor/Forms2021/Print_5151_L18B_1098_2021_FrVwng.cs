@@ -29,8 +29,7 @@ namespace LanviLor.Forms2021
             var modelType = typeof(I_1098);
             // Keeps I_1098 items in input order. A null entry throws, because GetType is called on
             // it.
-            var sink = objects.Where(q => modelType.IsAssignableFrom(q.GetType())).Select(q => (I_1098)q).ToList();
-            return sink;
+            return objects.Where(q => modelType.IsAssignableFrom(q.GetType())).Select(q => (I_1098)q).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -57,17 +56,17 @@ namespace LanviLor.Forms2021
 
             Assembly assembly = Assembly.GetExecutingAssembly();
             Stream resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var render = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Screen);
+            var generate = new Generate(resource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Screen);
 
             foreach (var record in output)
             {
-                render.ApplyDataToPage(record);
+                generate.ApplyDataToPage(record);
             }
 
             // The temp file is read fully into memory and then deleted, so the returned stream
             // outlives it. The caller disposes the stream.
             string tempFile = Path.GetTempFileName();
-            render.Save(tempFile);
+            generate.Save(tempFile);
 
             MemoryStream ms = new MemoryStream(File.ReadAllBytes(tempFile));
             ms.Position = 0;
@@ -101,16 +100,16 @@ namespace LanviLor.Forms2021
             Assembly assembly = Assembly.GetExecutingAssembly();
             Stream resource = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var render = new Generate(resource,
+            var generate = new Generate(resource,
                 parameters.IsDraft,
                 parameters.PrintType == PrintParameters.PrintTypeEnum.Screen);
 
             foreach (var record in output)
             {
-                render.ApplyDataToPage(record);
+                generate.ApplyDataToPage(record);
             }
 
-            var files = render.SaveToFiles();
+            var files = generate.SaveToFiles();
 
             // The offsets shift the output to line up with preprinted paper.
             var printer = new Render(
@@ -154,8 +153,8 @@ namespace LanviLor.Forms2021
                 return output;
             }
 
-            int at = 1;
-            List<FieldData> record2 = new List<FieldData>();
+            int slot = 1;
+            List<FieldData> page = new List<FieldData>();
             foreach (List<FieldData> fieldDatums in data)
             {
                 foreach (FieldData datum in fieldDatums)
@@ -163,28 +162,28 @@ namespace LanviLor.Forms2021
                     FieldData newFieldData = datum.Clone();
                     if (newFieldData.Name.Contains("#"))
                     {
-                        newFieldData.Name = newFieldData.Name + at;
+                        newFieldData.Name = newFieldData.Name + slot;
                     }
 
-                    record2.Add(newFieldData);
+                    page.Add(newFieldData);
                 }
 
-                // A full page is emitted, and at returns to 1 after the increment below. For
+                // A full page is emitted, and slot returns to 1 after the increment below. For
                 // example, 7 records at 3 per page give pages of 3, 3 and 1.
-                if (at >= numberOfFormsPerPage)
+                if (slot >= numberOfFormsPerPage)
                 {
-                    output.Add(record2);
-                    at = 0;
-                    record2 = new List<FieldData>();
+                    output.Add(page);
+                    slot = 0;
+                    page = new List<FieldData>();
                 }
 
-                at++;
+                slot++;
             }
 
             // Emits a partly filled last page. With one slot per page, nothing is left here.
-            if (record2.Count > 0)
+            if (page.Count > 0)
             {
-                output.Add(record2);
+                output.Add(page);
             }
 
             return output;
