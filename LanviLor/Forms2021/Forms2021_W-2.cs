@@ -25,24 +25,22 @@ namespace LanviLor.Forms2021
 			Type iType = typeof(IW_2);
 			// Keeps only items implementing IW_2 and drops the rest without error. A null element
 			// throws, because GetType is called on it.
-			List<IW_2> vars = objects.Where(q => iType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
-			return vars;
+			return objects.Where(q => iType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
 		}
 		public Stream PrintToPDF(List<Object> forms, PrintParameters parameters)
 		{
-			List<FireFormInterfaces.Forms2021.IW_2> vars = ExtractOperableItems(forms);
+			List<FireFormInterfaces.Forms2021.IW_2> items = ExtractOperableItems(forms);
 			// Throws when no item implements IW_2, so an empty or unrelated list produces no
 			// output.
-			if (vars.Count == 0)
+			if (items.Count == 0)
 				throw new Exception("No printable forms found");
 			List<List<FieldData>> loadedFormData = new List<List<FieldData>>();
-			foreach (IW_2 obj in vars)
+			foreach (IW_2 obj in items)
 			{
 				FireFormData.Forms2021.W_2 fObj = obj as FireFormData.Forms2021.W_2;
 				loadedFormData.Add(fObj.ToFieldData());
 			}
-			// The page count passed here matches FORMS_PER_PAGE; the two have to change together.
-			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, 1, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
+			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
 			var assembly = Assembly.GetExecutingAssembly();
 			// GetManifestResourceStream returns null when no resource has this name, so
 			// RESOURCE_NAME must match the embedded template exactly.
@@ -70,16 +68,16 @@ namespace LanviLor.Forms2021
 		/// </summary>
 		public void Print(List<Object> forms, PrintParameters parameters)
 		{
-			List<FireFormInterfaces.Forms2021.IW_2> vars = ExtractOperableItems(forms);
-			if (vars.Count == 0)
+			List<FireFormInterfaces.Forms2021.IW_2> items = ExtractOperableItems(forms);
+			if (items.Count == 0)
 				throw new Exception("No printable forms found");
 			List<List<FieldData>> loadedFormData = new List<List<FieldData>>();
-			foreach (IW_2 obj in vars)
+			foreach (IW_2 obj in items)
 			{
 				FireFormData.Forms2021.W_2 fObj = obj as FireFormData.Forms2021.W_2;
 				loadedFormData.Add(fObj.ToFieldData());
 			}
-			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, 1, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
+			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
 			var assembly = Assembly.GetExecutingAssembly();
 			Stream stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 			Generate generatePDF = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.DIRECT);
@@ -185,16 +183,15 @@ namespace LanviLor.Forms2021
 		public List<IW_2> ExtractOperableItems(List<Object> objects)
 		{
 			Type iType = typeof(IW_2);
-			List<IW_2> vars = objects.Where(q => iType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
-			return vars;
+			return objects.Where(q => iType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
 		}
 		public Stream PrintToPDF(List<Object> forms, PrintParameters parameters)
 		{
-			List<FireFormInterfaces.Forms2021.IW_2> vars = ExtractOperableItems(forms);
-			if (vars.Count == 0)
+			List<FireFormInterfaces.Forms2021.IW_2> items = ExtractOperableItems(forms);
+			if (items.Count == 0)
 				throw new Exception("No printable forms found");
 			List<List<FieldData>> loadedFormData = new List<List<FieldData>>();
-			foreach (IW_2 obj in vars)
+			foreach (IW_2 obj in items)
 			{
 				FireFormData.Forms2021.W_2 fObj = obj as FireFormData.Forms2021.W_2;
 				loadedFormData.Add(fObj.ToFieldData());
@@ -202,7 +199,7 @@ namespace LanviLor.Forms2021
 			// Passes 3, matching FORMS_PER_PAGE. With NEW forms each page holds three copies of
 			// one form; otherwise forms fill slots 1 to 3 in order, e.g. 7 forms give pages of 3,
 			// 3 and 1.
-			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, 3, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
+			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
 			var assembly = Assembly.GetExecutingAssembly();
 			Stream stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 			Generate generatePDF = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.DIRECT);
@@ -219,16 +216,16 @@ namespace LanviLor.Forms2021
 		}
 		public void Print(List<Object> forms, PrintParameters parameters)
 		{
-			List<FireFormInterfaces.Forms2021.IW_2> vars = ExtractOperableItems(forms);
-			if (vars.Count == 0)
+			List<FireFormInterfaces.Forms2021.IW_2> items = ExtractOperableItems(forms);
+			if (items.Count == 0)
 				throw new Exception("No printable forms found");
 			List<List<FieldData>> loadedFormData = new List<List<FieldData>>();
-			foreach (IW_2 obj in vars)
+			foreach (IW_2 obj in items)
 			{
 				FireFormData.Forms2021.W_2 fObj = obj as FireFormData.Forms2021.W_2;
 				loadedFormData.Add(fObj.ToFieldData());
 			}
-			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, 3, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
+			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
 			var assembly = Assembly.GetExecutingAssembly();
 			Stream stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 			Generate generatePDF = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.DIRECT);
@@ -309,22 +306,21 @@ namespace LanviLor.Forms2021
 		public List<IW_2> ExtractOperableItems(List<Object> objects)
 		{
 			Type iType = typeof(IW_2);
-			List<IW_2> vars = objects.Where(q => iType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
-			return vars;
+			return objects.Where(q => iType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
 		}
 		public Stream PrintToPDF(List<Object> forms, PrintParameters parameters)
 		{
-			List<FireFormInterfaces.Forms2021.IW_2> vars = ExtractOperableItems(forms);
-			if (vars.Count == 0)
+			List<FireFormInterfaces.Forms2021.IW_2> items = ExtractOperableItems(forms);
+			if (items.Count == 0)
 				throw new Exception("No printable forms found");
 			List<List<FieldData>> loadedFormData = new List<List<FieldData>>();
-			foreach (IW_2 obj in vars)
+			foreach (IW_2 obj in items)
 			{
 				FireFormData.Forms2021.W_2 fObj = obj as FireFormData.Forms2021.W_2;
 				loadedFormData.Add(fObj.ToFieldData());
 			}
 			// With 1 per page both modes give one page per form, with "#" fields suffixed by 1.
-			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, 1, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
+			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
 			var assembly = Assembly.GetExecutingAssembly();
 			Stream stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 			Generate generatePDF = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.DIRECT);
@@ -341,16 +337,16 @@ namespace LanviLor.Forms2021
 		}
 		public void Print(List<Object> forms, PrintParameters parameters)
 		{
-			List<FireFormInterfaces.Forms2021.IW_2> vars = ExtractOperableItems(forms);
-			if (vars.Count == 0)
+			List<FireFormInterfaces.Forms2021.IW_2> items = ExtractOperableItems(forms);
+			if (items.Count == 0)
 				throw new Exception("No printable forms found");
 			List<List<FieldData>> loadedFormData = new List<List<FieldData>>();
-			foreach (IW_2 obj in vars)
+			foreach (IW_2 obj in items)
 			{
 				FireFormData.Forms2021.W_2 fObj = obj as FireFormData.Forms2021.W_2;
 				loadedFormData.Add(fObj.ToFieldData());
 			}
-			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, 1, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
+			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
 			var assembly = Assembly.GetExecutingAssembly();
 			Stream stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 			Generate generatePDF = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.DIRECT);
@@ -432,23 +428,22 @@ namespace LanviLor.Forms2021
 		public List<IW_2> ExtractOperableItems(List<Object> objects)
 		{
 			Type iType = typeof(IW_2);
-			List<IW_2> vars = objects.Where(q => iType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
-			return vars;
+			return objects.Where(q => iType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
 		}
 		public Stream PrintToPDF(List<Object> forms, PrintParameters parameters)
 		{
-			List<FireFormInterfaces.Forms2021.IW_2> vars = ExtractOperableItems(forms);
-			if (vars.Count == 0)
+			List<FireFormInterfaces.Forms2021.IW_2> items = ExtractOperableItems(forms);
+			if (items.Count == 0)
 				throw new Exception("No printable forms found");
 			List<List<FieldData>> loadedFormData = new List<List<FieldData>>();
-			foreach (IW_2 obj in vars)
+			foreach (IW_2 obj in items)
 			{
 				FireFormData.Forms2021.W_2 fObj = obj as FireFormData.Forms2021.W_2;
 				loadedFormData.Add(fObj.ToFieldData());
 			}
 			// Passes 4, matching FORMS_PER_PAGE. For example, 9 forms that are not NEW give pages
 			// of 4, 4 and 1, while NEW forms give 9 pages of four copies each.
-			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, 4, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
+			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
 			var assembly = Assembly.GetExecutingAssembly();
 			Stream stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 			Generate generatePDF = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.DIRECT);
@@ -465,16 +460,16 @@ namespace LanviLor.Forms2021
 		}
 		public void Print(List<Object> forms, PrintParameters parameters)
 		{
-			List<FireFormInterfaces.Forms2021.IW_2> vars = ExtractOperableItems(forms);
-			if (vars.Count == 0)
+			List<FireFormInterfaces.Forms2021.IW_2> items = ExtractOperableItems(forms);
+			if (items.Count == 0)
 				throw new Exception("No printable forms found");
 			List<List<FieldData>> loadedFormData = new List<List<FieldData>>();
-			foreach (IW_2 obj in vars)
+			foreach (IW_2 obj in items)
 			{
 				FireFormData.Forms2021.W_2 fObj = obj as FireFormData.Forms2021.W_2;
 				loadedFormData.Add(fObj.ToFieldData());
 			}
-			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, 4, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
+			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
 			var assembly = Assembly.GetExecutingAssembly();
 			Stream stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 			Generate generatePDF = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.DIRECT);
@@ -556,23 +551,22 @@ namespace LanviLor.Forms2021
 		public List<IW_2> ExtractOperableItems(List<Object> objects)
 		{
 			Type iType = typeof(IW_2);
-			List<IW_2> vars = objects.Where(q => iType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
-			return vars;
+			return objects.Where(q => iType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
 		}
 		public Stream PrintToPDF(List<Object> forms, PrintParameters parameters)
 		{
-			List<FireFormInterfaces.Forms2021.IW_2> vars = ExtractOperableItems(forms);
-			if (vars.Count == 0)
+			List<FireFormInterfaces.Forms2021.IW_2> items = ExtractOperableItems(forms);
+			if (items.Count == 0)
 				throw new Exception("No printable forms found");
 			List<List<FieldData>> loadedFormData = new List<List<FieldData>>();
-			foreach (IW_2 obj in vars)
+			foreach (IW_2 obj in items)
 			{
 				FireFormData.Forms2021.W_2 fObj = obj as FireFormData.Forms2021.W_2;
 				loadedFormData.Add(fObj.ToFieldData());
 			}
 			// Passes 2, matching FORMS_PER_PAGE. For example, 3 NEW forms give 3 pages, each with
 			// copies in slots 1 and 2; the same 3 forms not NEW give 2 pages.
-			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, 2, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
+			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
 			var assembly = Assembly.GetExecutingAssembly();
 			Stream stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 			Generate generatePDF = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.DIRECT);
@@ -589,16 +583,16 @@ namespace LanviLor.Forms2021
 		}
 		public void Print(List<Object> forms, PrintParameters parameters)
 		{
-			List<FireFormInterfaces.Forms2021.IW_2> vars = ExtractOperableItems(forms);
-			if (vars.Count == 0)
+			List<FireFormInterfaces.Forms2021.IW_2> items = ExtractOperableItems(forms);
+			if (items.Count == 0)
 				throw new Exception("No printable forms found");
 			List<List<FieldData>> loadedFormData = new List<List<FieldData>>();
-			foreach (IW_2 obj in vars)
+			foreach (IW_2 obj in items)
 			{
 				FireFormData.Forms2021.W_2 fObj = obj as FireFormData.Forms2021.W_2;
 				loadedFormData.Add(fObj.ToFieldData());
 			}
-			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, 2, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
+			List<List<FieldData>> pagesDataMapping = FillFormsData(loadedFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.NEW);
 			var assembly = Assembly.GetExecutingAssembly();
 			Stream stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 			Generate generatePDF = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.DIRECT);

@@ -14,7 +14,7 @@ namespace LanviLor.Forms2021
 	/// Form Definition: 5203-LW2C_W2-2021-Backer
 	/// </summary>
 	[FormType("W-2")]
-	[FormYear((short)2021)]
+	[FormYear(2021)]
 	[PrintAttribute("5203_LW2C-W2-2021-Backer.pdf")]
 	public class Print_5203_LW2C_W2_2021_Backer : IPrint
 	{
@@ -41,9 +41,7 @@ namespace LanviLor.Forms2021
 			Type iType = typeof(IW_2);
 			// Null entries throw here, as GetType is called on each; objects not implementing IW_2
 			// are filtered out.
-			List<IW_2> forms = objects.Where(q => iType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
-
-			return forms;
+			return objects.Where(q => iType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
 		}
 
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -60,22 +58,22 @@ namespace LanviLor.Forms2021
 			foreach (IW_2 form in operableItems)
 			{
 				// An IW_2 that is not a W_2 becomes null here and makes ToFieldData throw.
-				W_2 item = (form as W_2);
+				W_2 item = form as W_2;
 
 				data.Add(item.ToFieldData());
 			}
 
-			List<List<FieldData>> pageData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage);
+			List<List<FieldData>> pagesData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage);
 
 			Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
 
-			Stream FormStream = asm.GetManifestResourceStream(RESOURCE_NAME);
+			Stream formStream = asm.GetManifestResourceStream(RESOURCE_NAME);
 
-			Generate generator = new Generate(FormStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Overlay);
+			Generate generator = new Generate(formStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Overlay);
 
-			foreach (List<FieldData> forms1 in pageData)
+			foreach (List<FieldData> page in pagesData)
 			{
-				generator.ApplyDataToPage(forms1);
+				generator.ApplyDataToPage(page);
 			}
 
 			string tempFile = Path.GetTempFileName();
@@ -104,29 +102,29 @@ namespace LanviLor.Forms2021
 
 			foreach (IW_2 form in operableItems)
 			{
-				W_2 item = (form as W_2);
+				W_2 item = form as W_2;
 
 				data.Add(item.ToFieldData());
 			}
 
-			List<List<FieldData>> pageData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage);
+			List<List<FieldData>> pagesData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SameRecipientPerPage);
 
 			Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
 
-			Stream FormStream = asm.GetManifestResourceStream(RESOURCE_NAME);
+			Stream formStream = asm.GetManifestResourceStream(RESOURCE_NAME);
 
-			Generate generator = new Generate(FormStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Overlay);
+			Generate generator = new Generate(formStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Overlay);
 
-			foreach (List<FieldData> forms1 in pageData)
+			foreach (List<FieldData> page in pagesData)
 			{
-				generator.ApplyDataToPage(forms1);
+				generator.ApplyDataToPage(page);
 			}
 
 			List<string> tempPrintFile = generator.SaveToFiles();
 
-			Render PDFPrinter = new Render(tempPrintFile, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+			Render pdfPrinter = new Render(tempPrintFile, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
 
-			PDFPrinter.PrintPdf();
+			pdfPrinter.PrintPdf();
 		}
 
 		private List<List<FieldData>> FillFormsData(List<List<FieldData>> data            ,

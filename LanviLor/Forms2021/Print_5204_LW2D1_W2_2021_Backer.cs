@@ -27,42 +27,39 @@ namespace LanviLor.Forms2021 {
 		public const int FORMS_PER_PAGE = 0;
 	
 		public List<IW_2> ExtractOperableItems(List<object> objects) {
-			var ItemType = typeof(IW_2);
+			var itemType = typeof(IW_2);
 			// Keeps the input order and drops anything that is not an IW_2; a null element throws
 			// at q.GetType().
-			var MyItems = objects.Where(q => ItemType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
-			return  MyItems;
+			return objects.Where(q => itemType.IsAssignableFrom(q.GetType())).Select(q => (IW_2)q).ToList();
 		}
 	
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
 		{
-			var MyForms = this.ExtractOperableItems(forms);
+			var items = this.ExtractOperableItems(forms);
 			// Input without any W-2 item is rejected instead of yielding an empty document.
-			if (MyForms.Count == 0) {
+			if (items.Count == 0) {
 				throw new Exception("No printable forms found");
 			}
 			List<List<FieldData>> allData = new List<List<FieldData>>();
-			foreach (IW_2 f in MyForms) {
+			foreach (IW_2 f in items) {
 				var d = f as FireFormData.Forms2021.W_2;
 				allData.Add(d.ToFieldData());
 			}
 	
 			var filledAndAdjustedData = FillFormsData(allData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.DataEntry_SameRecipientPerPage);
 	
-			#pragma warning disable CS0618
 			var currentAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-			#pragma warning restore CS0618
 			var stream = currentAssembly.GetManifestResourceStream(RESOURCE_NAME);
-			var g = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
+			var generate = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
 			foreach (List<FieldData> data in filledAndAdjustedData)
 			{
-				g.ApplyDataToPage(data);
+				generate.ApplyDataToPage(data);
 			}
 			// GetTempFileName creates an empty file for Save to write into; the bytes are read
 			// into memory before the file is deleted, so the returned stream does not depend on
 			// it.
 			string tempFile = System.IO.Path.GetTempFileName();
-			g.Save(tempFile);
+			generate.Save(tempFile);
 			MemoryStream ms = new MemoryStream(File.ReadAllBytes(tempFile));
 			ms.Position = 0;
 			File.Delete(tempFile);
@@ -70,33 +67,31 @@ namespace LanviLor.Forms2021 {
 			return ms;
 		}
 		public void Print(List<object> forms, PrintParameters parameters) {
-			var MyForms = this.ExtractOperableItems(forms);
-			if (MyForms.Count == 0) {
+			var items = this.ExtractOperableItems(forms);
+			if (items.Count == 0) {
 				throw new Exception("No printable forms found");
 			}
 			List<List<FieldData>> allData = new List<List<FieldData>>();
-			foreach (IW_2 f in MyForms) {
+			foreach (IW_2 f in items) {
 				var d = f as FireFormData.Forms2021.W_2;
 				allData.Add(d.ToFieldData());
 			}
 	
 			var filledAndAdjustedData = FillFormsData(allData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.DataEntry_SameRecipientPerPage);
 	
-			#pragma warning disable CS0618
 			var currentAssembly = System.Reflection.Assembly.GetExecutingAssembly();
-			#pragma warning restore CS0618
 			var stream = currentAssembly.GetManifestResourceStream(RESOURCE_NAME);
-			var g = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
+			var generate = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Normal);
 			foreach (List<FieldData> data in filledAndAdjustedData)
 			{
-				g.ApplyDataToPage(data);
+				generate.ApplyDataToPage(data);
 			}
-			var fileNames = g.SaveToFiles();
+			var fileNames = generate.SaveToFiles();
 	
 			// Render prints the saved files, shifted by the pre-printed paper offsets; nothing is
 			// returned to the caller.
-			var r = new Render(fileNames, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-			r.PrintPdf();
+			var render = new Render(fileNames, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+			render.PrintPdf();
 		}
 	
 	

@@ -14,7 +14,7 @@ namespace LanviLor.Forms2021
     /// stream or sent to the printer.
     /// </summary>
     [FormType("W-2")]
-    [FormYear((short)(2021))]
+    [FormYear(2021)]
     [Print("5218_L4DN-W2-2021-Backer.pdf")]
     public class Print_5218_L4DN_W2_2021_Backer : IPrint
     {
@@ -35,21 +35,20 @@ namespace LanviLor.Forms2021
         public List<IW_2> ExtractOperableItems(List<object> objects)
         {
             Type type = typeof(IW_2);
-            List<IW_2> iw_2list = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => q as IW_2).ToList();
-            return iw_2list;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => q as IW_2).ToList();
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
         {
-            var aj = this.ExtractOperableItems(forms);
+            var items = this.ExtractOperableItems(forms);
 
-            if (aj.Count == 0)
+            if (items.Count == 0)
             {
                 throw new Exception("No printable forms found");
             }
 
             List<List<FieldData>> fieldData = new List<List<FieldData>>();
-            foreach (IW_2 item in aj)
+            foreach (IW_2 item in items)
             {
                 // Items must be FireFormData.Forms2021.W_2 instances; for another IW_2 the cast
                 // gives null and ToFieldData throws.
@@ -69,25 +68,25 @@ namespace LanviLor.Forms2021
             }
             // Copying into memory lets the temporary file be deleted before returning; the caller
             // owns the returned stream.
-            string str = Path.GetTempFileName();
-            generator.Save(str);
-            MemoryStream memory = new MemoryStream(File.ReadAllBytes(str));
+            string path = Path.GetTempFileName();
+            generator.Save(path);
+            MemoryStream memory = new MemoryStream(File.ReadAllBytes(path));
 			memory.Position = 0;
-            File.Delete(str);
+            File.Delete(path);
             return memory;
         }
 
         public void Print(List<object> forms, PrintParameters parameters)
         {
-            var aj = this.ExtractOperableItems(forms);
+            var items = this.ExtractOperableItems(forms);
 
-            if (aj.Count == 0)
+            if (items.Count == 0)
             {
                 throw new Exception("No printable forms found");
             }
 
             List<List<FieldData>> fieldData = new List<List<FieldData>>();
-            foreach (IW_2 item in aj)
+            foreach (IW_2 item in items)
             {
                 var d = item as FireFormData.Forms2021.W_2;
                 fieldData.Add(d.ToFieldData());

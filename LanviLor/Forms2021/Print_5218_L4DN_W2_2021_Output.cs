@@ -14,7 +14,7 @@ namespace LanviLor.Forms2021
 	/// to a PDF stream or to a printer.
 	/// </summary>
 	[FormType("W-2")]
-    [FormYear((short)2021)]
+    [FormYear(2021)]
     [Print("5218_L4DN-W2-2021_Output.pdf")]
     public class Print_5218_L4DN_W2_2021_Output : IPrint
     {
@@ -25,17 +25,14 @@ namespace LanviLor.Forms2021
 		/// </summary>
 		public const int FORMS_PER_PAGE = 4;
 
-		// Extract Operable Items
 		public List<IW_2> ExtractOperableItems(List<object> objects)
 		{
 			var interfaceType = typeof(IW_2);
 			var extractedItems = objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).ToList();
-			var ret = extractedItems.Select(q => (IW_2)q).ToList();
-			return ret;
+			return extractedItems.Select(q => (IW_2)q).ToList();
 		}
 
 
-		// Print To PDF
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
 		{
 			List<IW_2> extractedForms = ExtractOperableItems(forms);
@@ -46,16 +43,16 @@ namespace LanviLor.Forms2021
 				throw new System.Exception("No printable forms found");
 			}
 			//Fill data from interface into FieldData classes
-			List<List<FieldData>> formPages = new List<List<FieldData>>();
+			List<List<FieldData>> formFields = new List<List<FieldData>>();
 			foreach (IW_2 formData in extractedForms)
 			{
 				var data = formData as W_2;
 
-				formPages.Add(data.ToFieldData());
+				formFields.Add(data.ToFieldData());
 			}
 			
 			//setup pages and instances
-			var allPages = FillFormsData(formPages, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.W2_SameInformationForAllRecipientsPerPage);
+			var allPages = FillFormsData(formFields, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.W2_SameInformationForAllRecipientsPerPage);
 
 			Assembly a = Assembly.GetExecutingAssembly();
 
@@ -90,17 +87,17 @@ namespace LanviLor.Forms2021
 				throw new System.Exception("No printable forms found");
 			}
 			//Fill data from interface into FieldData classes
-			List<List<FieldData>> formPages = new List<List<FieldData>>();
+			List<List<FieldData>> formFields = new List<List<FieldData>>();
 			foreach (IW_2 formData in extractedForms)
 			{
 				var data = formData as W_2;
 
-				formPages.Add(data.ToFieldData());
+				formFields.Add(data.ToFieldData());
 			}
 			
 
 			//setup pages and instances
-			var allPages = FillFormsData(formPages, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.W2_SameInformationForAllRecipientsPerPage);
+			var allPages = FillFormsData(formFields, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.W2_SameInformationForAllRecipientsPerPage);
 
 			Assembly a = Assembly.GetExecutingAssembly();
 
@@ -126,14 +123,14 @@ namespace LanviLor.Forms2021
 			{
 				// each page has form printed multiple times
 				// for this, # must be replaced with instance number
-				foreach (List<FieldData> formPage in data)
+				foreach (List<FieldData> form in data)
 				{
 					List<FieldData> pg = new List<FieldData>();
 					// Every form gets its own sheet holding four copies of it, so three employees
 					// give three sheets.
 					for (int i = 1; i <= numberOfFormsPerPage; i++)
 					{
-                        foreach (FieldData field in formPage)
+                        foreach (FieldData field in form)
                         {
 							//need to deep clone each one, because you are doing modifications and you have to protect original
 							FieldData clonedField = field.Clone();
@@ -156,9 +153,9 @@ namespace LanviLor.Forms2021
 				// fill pages with different recipients
 				int instanceCount = 1;
 				List<FieldData> pg = new List<FieldData>();
-				foreach (var page in data)
+				foreach (var form in data)
 				{ 
-					foreach (FieldData field in page)
+					foreach (FieldData field in form)
 					{
 						//need to deep clone each one, because you are doing modifications and you have to protect original
 						FieldData clonedField = field.Clone();
