@@ -14,7 +14,7 @@ namespace LanviLor.Forms2021
     /// Ties this class to the 2021 1099-NEC form and to the PDF layout it fills.
     /// </summary>
     [FormType("1099-NEC")]
-    [FormYear((short)2021)]
+    [FormYear(2021)]
     [Print("5111-1099NEC-2021_CopyB_Backer_FrVwing.pdf")]
     public class Print_5111_1099NEC_2021_CopyB_Backer_FrVwing : IPrint
     {
@@ -34,10 +34,9 @@ namespace LanviLor.Forms2021
             Type printable_type = typeof(I_1099_NEC);
             // Items that do not implement I_1099_NEC are dropped and the input order is kept; a
             // null entry throws here because GetType is called on it.
-            List<I_1099_NEC> forms = objects.Where(q => printable_type.IsAssignableFrom(q.GetType()))
-                                                            .Select(q => ((I_1099_NEC)q))  //Select just those to print
+            return objects.Where(q => printable_type.IsAssignableFrom(q.GetType()))
+                                                            .Select(q => (I_1099_NEC)q)  //Select just those to print
                                                             .ToList();
-            return forms;
         }
 
         /// <summary>
@@ -71,18 +70,18 @@ namespace LanviLor.Forms2021
             Assembly assem = Assembly.GetExecutingAssembly();
             Stream pdfResource = assem.GetManifestResourceStream(RESOURCE_NAME);
 
-            Generate pdf_obj = new Generate(pdfResource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Data_Only);
+            Generate generate = new Generate(pdfResource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Data_Only);
 
             //Fill each page one at a time with its dataset
             foreach(List<FieldData> page in pages)
             {
-                pdf_obj.ApplyDataToPage(page);
+                generate.ApplyDataToPage(page);
             }
 
             // GetTempFileName creates an empty file. Save writes the PDF there, and the bytes are
             // copied into memory so the file can be deleted before returning.
             string path = Path.GetTempFileName();
-            pdf_obj.Save(path);
+            generate.Save(path);
             MemoryStream ms = new MemoryStream(File.ReadAllBytes(path));
             ms.Position = 0;
 
@@ -118,17 +117,17 @@ namespace LanviLor.Forms2021
             Assembly assem = Assembly.GetExecutingAssembly();
             Stream pdfResource = assem.GetManifestResourceStream(RESOURCE_NAME);
 
-            Generate pdf_obj = new Generate(pdfResource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Data_Only);
+            Generate generate = new Generate(pdfResource, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Data_Only);
 
             //Fill each page one at a time with its dataset
             foreach (List<FieldData> page in pages)
             {
-                pdf_obj.ApplyDataToPage(page);
+                generate.ApplyDataToPage(page);
             }
 
-            List<string> paths = pdf_obj.SaveToFiles();
-            Render render_pdf_obj = new Render(paths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
-            render_pdf_obj.PrintPdf();
+            List<string> paths = generate.SaveToFiles();
+            Render render = new Render(paths, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            render.PrintPdf();
         }
         #endregion printing
 
@@ -191,16 +190,16 @@ namespace LanviLor.Forms2021
                         {
                             // Cloned so renaming leaves the caller's field untouched, since the
                             // same field is reused for every slot.
-                            FieldData interpretted_field = field.Clone();
+                            FieldData fieldCopy = field.Clone();
                             //Fill in your multi-form pages here!
-                            if (interpretted_field.Name.Contains("#"))
+                            if (fieldCopy.Name.Contains("#"))
                             {
                                 // With 2 forms per page, "Amount#" becomes "Amount#1" and
                                 // "Amount#2" on the same page.
-                                interpretted_field.Name += i;
+                                fieldCopy.Name += i;
                             }
 
-                            onePage.Add(interpretted_field);
+                            onePage.Add(fieldCopy);
                         }
                     }
                     returnVal.Add(onePage);
@@ -216,16 +215,16 @@ namespace LanviLor.Forms2021
                 {
                     foreach (FieldData field in data_entry)
                     {
-                        FieldData interpretted_field = field.Clone();
+                        FieldData fieldCopy = field.Clone();
                         //Fill in your multi-form pages here!
-                        if (interpretted_field.Name.Contains("#"))
+                        if (fieldCopy.Name.Contains("#"))
                         { //note we use the formCounter here, increasing with every FF
                             // Slot of this recipient on the current page, from 1 up to
                             // numberOfFormsPerPage.
-                            interpretted_field.Name += formCounter;
+                            fieldCopy.Name += formCounter;
                         }
 
-                        onePage.Add(interpretted_field);
+                        onePage.Add(fieldCopy);
                     }
                     //if we've finished a page's worth of forms, save off and start a new one:
                     if (formCounter >= numberOfFormsPerPage)
