@@ -16,8 +16,7 @@ namespace LanviLor.Forms2021
     {
         public const String RESOURCE_NAME = "14e761cd-8fbe-428b-bccf-4f257459627b";
         /// <summary>
-        /// Zero slots per page. FillFormsData gets the same 0, so in the grouping branch every form
-        /// lands on its own page.
+        /// Zero slots per page, so in the grouping branch every form lands on its own page.
         /// </summary>
         public const int FORMS_PER_PAGE = 0;
 
@@ -28,11 +27,9 @@ namespace LanviLor.Forms2021
         public List<I_1096> ExtractOperableItems(List<Object> objects)
         {
             var type = typeof(I_1096);
-            var forms = objects.Where(q => type.IsAssignableFrom(q.GetType()))
+            return objects.Where(q => type.IsAssignableFrom(q.GetType()))
                                .Select(q => (I_1096)q)
                                .ToList();
-
-            return forms;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -54,7 +51,7 @@ namespace LanviLor.Forms2021
 
             // Unredacted output takes the repeat-per-page branch. Every other form kind takes the
             // grouping branch.
-            var pages = FillFormsData(fieldData, 0, parameters.FormKind == PrintParameters.FormKindEnum.Unredacted);
+            var pages = FillFormsData(fieldData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Unredacted);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
@@ -98,7 +95,7 @@ namespace LanviLor.Forms2021
                 fieldData.Add(impl.ToFieldData());
             }
 
-            var pages = FillFormsData(fieldData, 0, parameters.FormKind == PrintParameters.FormKindEnum.Unredacted);
+            var pages = FillFormsData(fieldData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Unredacted);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 

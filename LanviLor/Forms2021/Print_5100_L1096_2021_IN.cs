@@ -19,7 +19,7 @@ namespace LanviLor.Forms2021
         /// </summary>
         public const String RESOURCE_NAME = "ccc1da3e-e32d-41eb-8b8a-1ff94494676c";
         /// <summary>
-        /// One slot per page, matching the 1 passed to FillFormsData below.
+        /// One slot per page.
         /// </summary>
         public const int FORMS_PER_PAGE = 1;
 
@@ -30,11 +30,9 @@ namespace LanviLor.Forms2021
         public List<I_1096> ExtractOperableItems(List<Object> objects)
         {
             var type = typeof(I_1096);
-            var forms = objects.Where(q => type.IsAssignableFrom(q.GetType()))
+            return objects.Where(q => type.IsAssignableFrom(q.GetType()))
                                .Select(q => (I_1096)q)
                                .ToList();
-
-            return forms;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -57,7 +55,7 @@ namespace LanviLor.Forms2021
 
             // Unredacted output repeats each form across the page's slots. Other kinds group
             // consecutive forms. With 1 slot, both give one form per page.
-            var pages = FillFormsData(fieldData, 1, parameters.FormKind == PrintParameters.FormKindEnum.Unredacted);
+            var pages = FillFormsData(fieldData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Unredacted);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
@@ -100,7 +98,7 @@ namespace LanviLor.Forms2021
                 fieldData.Add(impl.ToFieldData());
             }
 
-            var pages = FillFormsData(fieldData, 1, parameters.FormKind == PrintParameters.FormKindEnum.Unredacted);
+            var pages = FillFormsData(fieldData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Unredacted);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 

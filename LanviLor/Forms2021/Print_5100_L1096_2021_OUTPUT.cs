@@ -19,7 +19,7 @@ namespace LanviLor.Forms2021
         /// </summary>
         public const String RESOURCE_NAME = "72556472-da4f-4e2c-88f1-c81e6368acf0";
         /// <summary>
-        /// One slot per page. FillFormsData below is given the same 1.
+        /// One slot per page.
         /// </summary>
         public const int FORMS_PER_PAGE = 1;
 
@@ -30,11 +30,9 @@ namespace LanviLor.Forms2021
         public List<I_1096> ExtractOperableItems(List<Object> objects)
         {
             var type = typeof(I_1096);
-            var forms = objects.Where(q => type.IsAssignableFrom(q.GetType()))
+            return objects.Where(q => type.IsAssignableFrom(q.GetType()))
                                .Select(q => (I_1096)q)
                                .ToList();
-
-            return forms;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -57,7 +55,7 @@ namespace LanviLor.Forms2021
 
             // Unredacted output takes the repeat branch, others the grouping branch. With 1 slot
             // each form gets its own page either way.
-            var pages = FillFormsData(fieldData, 1, parameters.FormKind == PrintParameters.FormKindEnum.Unredacted);
+            var pages = FillFormsData(fieldData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Unredacted);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
@@ -100,7 +98,7 @@ namespace LanviLor.Forms2021
                 fieldData.Add(impl.ToFieldData());
             }
 
-            var pages = FillFormsData(fieldData, 1, parameters.FormKind == PrintParameters.FormKindEnum.Unredacted);
+            var pages = FillFormsData(fieldData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Unredacted);
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
 
