@@ -24,7 +24,7 @@ namespace LanviLor.Forms2021
 	/// FORMS_PER_PAGE is 0 here.
 	/// </summary>
 	[FormType("1098-T")]
-	[FormYear((short)2021)]
+	[FormYear(2021)]
 	[Print("5181_L18TB-1098T-2021-Backer.pdf")]
 	public class Print_5181_L18TB_1098T_2021_Backer : IPrint
 	{
@@ -36,8 +36,7 @@ namespace LanviLor.Forms2021
 			var interfaceType = typeof(I_1098_T);
 			// Calling GetType on a null entry throws here. Objects of other types are left out
 			// without notice.
-			var printables= objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).Select(q => (I_1098_T)q).ToList();
-			return printables;
+			return objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).Select(q => (I_1098_T)q).ToList();
 		}
 
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -52,7 +51,7 @@ namespace LanviLor.Forms2021
 			var printData = new List<List<FieldData>>();
 			foreach(var form in inputData)
 			{
-				var data = (form as _1098_T);
+				var data = form as _1098_T;
 				printData.Add(data.ToFieldData());
 			}
 
@@ -92,7 +91,7 @@ namespace LanviLor.Forms2021
 			var printData = new List<List<FieldData>>();
 			foreach(var form in inputData)
 			{
-				var data = (form as _1098_T);
+				var data = form as _1098_T;
 				printData.Add(data.ToFieldData());
 			}
 			var filledPrintData = FillFormsData(printData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original);
@@ -126,7 +125,7 @@ namespace LanviLor.Forms2021
 			{
 				foreach (var form in data)
 				{
-					List<FieldData> x = new List<FieldData>();
+					List<FieldData> pageFields = new List<FieldData>();
 					for (int i = 1; i <= numberOfFormsPerPage; i++)
 					{
 						foreach (var eField in form)
@@ -138,16 +137,16 @@ namespace LanviLor.Forms2021
 							{
 								f.Name = f.Name + i;
 							}
-							x.Add(f);
+							pageFields.Add(f);
 						}
 					}
-					result.Add(x);
+					result.Add(pageFields);
 				}
 			}
 			else
 			{
-				int  page = 1;
-				List <FieldData> x = new List<FieldData>();
+				int  slot = 1;
+				List <FieldData> pageFields = new List<FieldData>();
 				foreach (var form in data)
 				{
 					foreach (var eField in form)
@@ -155,25 +154,25 @@ namespace LanviLor.Forms2021
 						FieldData f = eField.Clone();
 						if (f.Name.Contains("#"))
 						{
-							f.Name = f.Name + page;
+							f.Name = f.Name + slot;
 						}
-						x.Add(f);
+						pageFields.Add(f);
 					}
 					// With FORMS_PER_PAGE 0 this test passes for every record. Each record
 					// therefore gets its own page, and its "#" fields get suffix 1 after the
 					// counter resets.
-					if (page >= numberOfFormsPerPage)
+					if (slot >= numberOfFormsPerPage)
 					{
-						result.Add(x);
-						page = 0;
-						x = new List<FieldData>();
+						result.Add(pageFields);
+						slot = 0;
+						pageFields = new List<FieldData>();
 					}
-					page++;
+					slot++;
 				}
 				// Keeps a last page that was only partly filled.
-				if (x.Count > 0)
+				if (pageFields.Count > 0)
 				{
-					result.Add(x);
+					result.Add(pageFields);
 				}
 			}
 			return result;

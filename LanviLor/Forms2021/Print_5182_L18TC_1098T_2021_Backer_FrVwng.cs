@@ -24,7 +24,7 @@ namespace LanviLor.Forms2021
 	/// the manifest resource named by RESOURCE_NAME.
 	/// </summary>
 	[FormType("1098-T")]
-	[FormYear((short)2021)]
+	[FormYear(2021)]
 	[Print("5182_L18TC-1098T-2021-Backer-FrVwng.pdf")]
 	public class Print_5182_L18TC_1098T_2021_Backer_FrVwng : IPrint
 	{
@@ -36,8 +36,7 @@ namespace LanviLor.Forms2021
 			var interfaceType = typeof(I_1098_T);
 			// Calling GetType on a null entry throws here. Items that are not I_1098_T are
 			// filtered out without notice.
-			var printables= objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).Select(q => (I_1098_T)q).ToList();
-			return printables;
+			return objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).Select(q => (I_1098_T)q).ToList();
 		}
 
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -52,7 +51,7 @@ namespace LanviLor.Forms2021
 			var printData = new List<List<FieldData>>();
 			foreach(var form in inputData)
 			{
-				var data = (form as _1098_T);
+				var data = form as _1098_T;
 				printData.Add(data.ToFieldData());
 			}
 
@@ -92,7 +91,7 @@ namespace LanviLor.Forms2021
 			var printData = new List<List<FieldData>>();
 			foreach(var form in inputData)
 			{
-				var data = (form as _1098_T);
+				var data = form as _1098_T;
 				printData.Add(data.ToFieldData());
 			}
 			var filledPrintData = FillFormsData(printData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original);
@@ -127,7 +126,7 @@ namespace LanviLor.Forms2021
 			{
 				foreach (var form in data)
 				{
-					List<FieldData> x = new List<FieldData>();
+					List<FieldData> pageFields = new List<FieldData>();
 					for (int i = 1; i <= numberOfFormsPerPage; i++)
 					{
 						foreach (var eField in form)
@@ -139,16 +138,16 @@ namespace LanviLor.Forms2021
 							{
 								f.Name = f.Name + i;
 							}
-							x.Add(f);
+							pageFields.Add(f);
 						}
 					}
-					result.Add(x);
+					result.Add(pageFields);
 				}
 			}
 			else
 			{
-				int  page = 1;
-				List <FieldData> x = new List<FieldData>();
+				int  slot = 1;
+				List <FieldData> pageFields = new List<FieldData>();
 				foreach (var form in data)
 				{
 					foreach (var eField in form)
@@ -156,24 +155,24 @@ namespace LanviLor.Forms2021
 						FieldData f = eField.Clone();
 						if (f.Name.Contains("#"))
 						{
-							f.Name = f.Name + page;
+							f.Name = f.Name + slot;
 						}
-						x.Add(f);
+						pageFields.Add(f);
 					}
 					// A full page is stored and the counter resets, so the next record starts at
 					// slot 1.
-					if (page >= numberOfFormsPerPage)
+					if (slot >= numberOfFormsPerPage)
 					{
-						result.Add(x);
-						page = 0;
-						x = new List<FieldData>();
+						result.Add(pageFields);
+						slot = 0;
+						pageFields = new List<FieldData>();
 					}
-					page++;
+					slot++;
 				}
 				// Keeps a trailing page that was only partly filled.
-				if (x.Count > 0)
+				if (pageFields.Count > 0)
 				{
-					result.Add(x);
+					result.Add(pageFields);
 				}
 			}
 			return result;

@@ -24,7 +24,7 @@ namespace LanviLor.Forms2021
 	/// from the manifest resource named by RESOURCE_NAME.
 	/// </summary>
 	[FormType("1098-T")]
-	[FormYear((short)2021)]
+	[FormYear(2021)]
 	[Print("5182_L18TC-1098T-2021-FrVwng.pdf")]
 	public class Print_5182_L18TC_1098T_2021_FrVwng : IPrint
 	{
@@ -36,8 +36,7 @@ namespace LanviLor.Forms2021
 			var interfaceType = typeof(I_1098_T);
 			// Calling GetType on a null entry throws here. Objects that are not I_1098_T are
 			// dropped without notice.
-			var printables= objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).Select(q => (I_1098_T)q).ToList();
-			return printables;
+			return objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).Select(q => (I_1098_T)q).ToList();
 		}
 
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -53,7 +52,7 @@ namespace LanviLor.Forms2021
 			var printData = new List<List<FieldData>>();
 			foreach(var form in inputData)
 			{
-				var data = (form as _1098_T);
+				var data = form as _1098_T;
 				printData.Add(data.ToFieldData());
 			}
 
@@ -94,7 +93,7 @@ namespace LanviLor.Forms2021
 			var printData = new List<List<FieldData>>();
 			foreach(var form in inputData)
 			{
-				var data = (form as _1098_T);
+				var data = form as _1098_T;
 				printData.Add(data.ToFieldData());
 			}
 			var filledPrintData = FillFormsData(printData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original);
@@ -129,7 +128,7 @@ namespace LanviLor.Forms2021
 			{
 				foreach (var form in data)
 				{
-					List<FieldData> x = new List<FieldData>();
+					List<FieldData> pageFields = new List<FieldData>();
 					for (int i = 1; i <= numberOfFormsPerPage; i++)
 					{
 						foreach (var eField in form)
@@ -141,16 +140,16 @@ namespace LanviLor.Forms2021
 							{
 								f.Name = f.Name + i;
 							}
-							x.Add(f);
+							pageFields.Add(f);
 						}
 					}
-					result.Add(x);
+					result.Add(pageFields);
 				}
 			}
 			else
 			{
-				int  page = 1;
-				List <FieldData> x = new List<FieldData>();
+				int  slot = 1;
+				List <FieldData> pageFields = new List<FieldData>();
 				foreach (var form in data)
 				{
 					foreach (var eField in form)
@@ -158,22 +157,22 @@ namespace LanviLor.Forms2021
 						FieldData f = eField.Clone();
 						if (f.Name.Contains("#"))
 						{
-							f.Name = f.Name + page;
+							f.Name = f.Name + slot;
 						}
-						x.Add(f);
+						pageFields.Add(f);
 					}
-					if (page >= numberOfFormsPerPage)
+					if (slot >= numberOfFormsPerPage)
 					{
-						result.Add(x);
-						page = 0;
-						x = new List<FieldData>();
+						result.Add(pageFields);
+						slot = 0;
+						pageFields = new List<FieldData>();
 					}
-					page++;
+					slot++;
 				}
 				// Keeps a final page that was only partly filled.
-				if (x.Count > 0)
+				if (pageFields.Count > 0)
 				{
-					result.Add(x);
+					result.Add(pageFields);
 				}
 			}
 			return result;

@@ -21,7 +21,7 @@ using System.Reflection;
 namespace LanviLor.Forms2021
 {
 	[FormType("1098-T")]
-	[FormYear((short)2021)]
+	[FormYear(2021)]
 	[Print("5182_L18TC-1098T-2021-OUTPUT.pdf")]
 	public class Print_5182_L18TC_1098T_2021_OUTPUT : IPrint
 	{
@@ -33,8 +33,7 @@ namespace LanviLor.Forms2021
 			var interfaceType = typeof(I_1098_T);
 			// Calling GetType on a null entry throws here. Objects of other types are skipped
 			// without notice.
-			var printables= objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).Select(q => (I_1098_T)q).ToList();
-			return printables;
+			return objects.Where(q => interfaceType.IsAssignableFrom(q.GetType())).Select(q => (I_1098_T)q).ToList();
 		}
 
 		/// <summary>
@@ -53,7 +52,7 @@ namespace LanviLor.Forms2021
 			var printData = new List<List<FieldData>>();
 			foreach(var form in inputData)
 			{
-				var data = (form as _1098_T);
+				var data = form as _1098_T;
 				printData.Add(data.ToFieldData());
 			}
 
@@ -92,7 +91,7 @@ namespace LanviLor.Forms2021
 			var printData = new List<List<FieldData>>();
 			foreach(var form in inputData)
 			{
-				var data = (form as _1098_T);
+				var data = form as _1098_T;
 				printData.Add(data.ToFieldData());
 			}
 			var filledPrintData = FillFormsData(printData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Original);
@@ -128,7 +127,7 @@ namespace LanviLor.Forms2021
 			{
 				foreach (var form in data)
 				{
-					List<FieldData> x = new List<FieldData>();
+					List<FieldData> pageFields = new List<FieldData>();
 					for (int i = 1; i <= numberOfFormsPerPage; i++)
 					{
 						foreach (var eField in form)
@@ -140,16 +139,16 @@ namespace LanviLor.Forms2021
 							{
 								f.Name = f.Name + i;
 							}
-							x.Add(f);
+							pageFields.Add(f);
 						}
 					}
-					result.Add(x);
+					result.Add(pageFields);
 				}
 			}
 			else
 			{
-				int  page = 1;
-				List <FieldData> x = new List<FieldData>();
+				int  slot = 1;
+				List <FieldData> pageFields = new List<FieldData>();
 				foreach (var form in data)
 				{
 					foreach (var eField in form)
@@ -157,24 +156,24 @@ namespace LanviLor.Forms2021
 						FieldData f = eField.Clone();
 						if (f.Name.Contains("#"))
 						{
-							f.Name = f.Name + page;
+							f.Name = f.Name + slot;
 						}
-						x.Add(f);
+						pageFields.Add(f);
 					}
 					// A full page is stored and the slot counter restarts at 1 after the increment
 					// below.
-					if (page >= numberOfFormsPerPage)
+					if (slot >= numberOfFormsPerPage)
 					{
-						result.Add(x);
-						page = 0;
-						x = new List<FieldData>();
+						result.Add(pageFields);
+						slot = 0;
+						pageFields = new List<FieldData>();
 					}
-					page++;
+					slot++;
 				}
 				// Stores the last page when the record count is not a multiple of 3.
-				if (x.Count > 0)
+				if (pageFields.Count > 0)
 				{
-					result.Add(x);
+					result.Add(pageFields);
 				}
 			}
 			return result;
