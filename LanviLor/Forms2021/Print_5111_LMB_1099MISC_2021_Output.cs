@@ -21,19 +21,18 @@ namespace LanviLor.Forms2021
 
         public  List<I_1099_MISC> ExtractOperableItems ( List<object> objects )
         {
-            var tPDF = typeof( I_1099_MISC );
+            var itemType = typeof( I_1099_MISC );
             // Non-I_1099_MISC items are skipped silently. A null item throws on GetType.
-            var _this = objects.Where( q => tPDF.IsAssignableFrom( q.GetType() ) ).
+            return objects.Where( q => itemType.IsAssignableFrom( q.GetType() ) ).
                                 Select( q => (I_1099_MISC)q ).
                                 ToList();
-            return _this;
         }
 
         public Stream PrintToPDF ( List<object> forms, PrintParameters parameters )
         {
-            var PDFs = ExtractOperableItems( forms );
+            var items = ExtractOperableItems( forms );
 
-            if ( PDFs.Count == 0 )
+            if ( items.Count == 0 )
             {
                  throw new Exception("No printable forms found");
             }
@@ -42,10 +41,10 @@ namespace LanviLor.Forms2021
             List<List<FieldData>> data = new List<List<FieldData>>();
 
             // for each pdf to fill
-            foreach ( var PDF in PDFs )
+            foreach ( var item in items )
             {
                 // cast to a data entity
-                var fd = PDF as FireFormData.Forms2021._1099_MISC;
+                var fd = item as FireFormData.Forms2021._1099_MISC;
 
                 // convert the data
                 data.Add(fd.ToFieldData());
@@ -56,19 +55,19 @@ namespace LanviLor.Forms2021
             var formsToFill = FillFormsData( data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SampleForm );
 
             // Load the pdf
-            Assembly _assembly = Assembly.GetExecutingAssembly();
+            Assembly assembly = Assembly.GetExecutingAssembly();
             // Null unless an embedded resource has exactly this name.
-            var _PDF_TEMPLATE_STREAM = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            var templateStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var pdf  = new Generate( _PDF_TEMPLATE_STREAM , parameters.IsDraft, (parameters.PrintType == PrintParameters.PrintTypeEnum.FormatForPrinting));
+            var generate = new Generate( templateStream , parameters.IsDraft, (parameters.PrintType == PrintParameters.PrintTypeEnum.FormatForPrinting));
             foreach (var f in formsToFill)
             {
-                pdf.ApplyDataToPage(f);
+                generate.ApplyDataToPage(f);
             }
 
             // save to temp file
             var tmp  = Path.GetTempFileName();
-            pdf.Save(tmp);
+            generate.Save(tmp);
 
             var fileBytes = File.ReadAllBytes(tmp);
             var stream = new MemoryStream(fileBytes);
@@ -81,9 +80,9 @@ namespace LanviLor.Forms2021
 
         public void Print ( List<object> forms, PrintParameters parameters )
         {
-            var PDFs = ExtractOperableItems( forms );
+            var items = ExtractOperableItems( forms );
              
-            if ( PDFs.Count == 0 )
+            if ( items.Count == 0 )
             {
                  throw new Exception("No printable forms found");
             }
@@ -92,10 +91,10 @@ namespace LanviLor.Forms2021
             List<List<FieldData>> data = new List<List<FieldData>>();
 
             // for each pdf to fill
-            foreach ( var PDF in PDFs )
+            foreach ( var item in items )
             {
                 // cast to a data entity
-                var fd = PDF as FireFormData.Forms2021._1099_MISC;
+                var fd = item as FireFormData.Forms2021._1099_MISC;
 
                 // convert the data
                 data.Add(fd.ToFieldData());
@@ -106,16 +105,16 @@ namespace LanviLor.Forms2021
             var formsToFill = FillFormsData( data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.SampleForm );
 
             // Load the pdf
-            Assembly _assembly = Assembly.GetExecutingAssembly();
-            var _PDF_TEMPLATE_STREAM = _assembly.GetManifestResourceStream(RESOURCE_NAME);
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            var templateStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var pdf  = new Generate( _PDF_TEMPLATE_STREAM , parameters.IsDraft, (parameters.PrintType == PrintParameters.PrintTypeEnum.FormatForPrinting));
+            var generate = new Generate( templateStream , parameters.IsDraft, (parameters.PrintType == PrintParameters.PrintTypeEnum.FormatForPrinting));
             foreach (var f in formsToFill)
             {
-                pdf.ApplyDataToPage(f);
+                generate.ApplyDataToPage(f);
             }
 
-            List<string> sFiles = pdf.SaveToFiles();
+            List<string> sFiles = generate.SaveToFiles();
 
             // now send to printer
             var oRender = new Render( sFiles, parameters.PrePrintedOffset , parameters.PrePrintedSizeOffset );

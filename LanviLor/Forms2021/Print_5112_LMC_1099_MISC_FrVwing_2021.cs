@@ -33,8 +33,7 @@ public List<I_1099_MISC> ExtractOperableItems(List<object> objects)
 	var type = typeof(I_1099_MISC);
 	// Objects that do not implement I_1099_MISC are skipped silently, so a mixed list prints only
 	// the matching forms.
-	List<I_1099_MISC> list = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_MISC)q).ToList();
-	return list; // Possible to return empty list
+	return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_MISC)q).ToList(); // Possible to return empty list
 }
 
 /// <summary>
@@ -62,17 +61,16 @@ public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
     }
 
     // fill page global forms data
-    var shuffledItems = FillFormsData(fieldDataList, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OnePerRecipient);
+    var pagesData = FillFormsData(fieldDataList, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OnePerRecipient);
 
     // load resource and program and create PDF stream
     var assembly = Assembly.GetExecutingAssembly();
-    var resourceName = RESOURCE_NAME;
-    var stream = assembly.GetManifestResourceStream(resourceName);
+    var stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
     var gen = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.GenerateLocksForFormFields);
 
     // apply form strings to pdf stream
-    foreach (var data in shuffledItems)
+    foreach (var data in pagesData)
         gen.ApplyDataToPage(data);
 
 
@@ -111,23 +109,22 @@ public void Print(List<object> forms, PrintParameters parameters)
     }
 
     // fill page global forms data
-    var shuffledItems = FillFormsData(fieldDataList, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OnePerRecipient);
+    var pagesData = FillFormsData(fieldDataList, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OnePerRecipient);
 
 	// load resource and program and create PDF stream
 	var assembly = Assembly.GetExecutingAssembly();
-	var resourceName = RESOURCE_NAME;
-	var stream = assembly.GetManifestResourceStream(resourceName);
+	var stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
 	var gen = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.GenerateLocksForFormFields);
 
 	// apply form strings to pdf stream
-	foreach (var data in shuffledItems)
+	foreach (var data in pagesData)
 		gen.ApplyDataToPage(data);
 
-    // convert pdf stream to img/temp pdf stream
-    var converted = gen.SaveToFiles(); // path to converted
+    // save each page to a temp pdf file
+    var files = gen.SaveToFiles();
 
-	Render render = new Render(converted, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+	Render render = new Render(files, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
 	render.PrintPdf();
 
 }
@@ -153,7 +150,7 @@ private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numb
                 {
                     // A clone per slot keeps the source field's name unchanged for any later slot
                     // or page.
-                    var newItem = item.Clone() as FieldData;
+                    var newItem = item.Clone();
                     // For example "A#" becomes "A#1". Names without "#" are used as they are.
                     if( newItem.Name.Contains("#"))
                         newItem.Name = newItem.Name + i.ToString();
@@ -170,7 +167,7 @@ private List<List<FieldData>> FillFormsData(List<List<FieldData>> data, int numb
         {
             foreach (var item in set)
             {
-                var newItem = item.Clone() as FieldData;
+                var newItem = item.Clone();
                 if (newItem.Name.Contains("#"))
                     newItem.Name = newItem.Name + counter.ToString();
                 page.Add(newItem);
