@@ -13,7 +13,7 @@ namespace LanviLor.Forms2021
     /// Fills the embedded 1099-INT template, one form per page.
     /// </summary>
     [FormTypeAttribute("1099-INT")]
-    [FormYearAttribute((short)2021)]
+    [FormYearAttribute(2021)]
     [PrintAttribute("5121_LIB-1099INT-2021_FrVwng.pdf")]
     public class Print_5121_LIB_1099INT_2021_FrVwng : IPrint
     {
@@ -27,13 +27,10 @@ namespace LanviLor.Forms2021
         public List<I_1099_INT> ExtractOperableItems(List<object> objects)
         {
             var type = typeof(I_1099_INT);
-            var printableObjects =
-                (from q in objects
-                 where type.IsAssignableFrom(q.GetType())
-                 select (I_1099_INT)q)
-                 .ToList()
-                ;
-            return printableObjects;
+            return (from q in objects
+                    where type.IsAssignableFrom(q.GetType())
+                    select (I_1099_INT)q)
+                   .ToList();
 
         }
 
@@ -50,28 +47,28 @@ namespace LanviLor.Forms2021
             var data = new List<List<FieldData>>();
             foreach (var f in printableForms)
             {
-                var formData = (f as _1099_INT);
+                var formData = f as _1099_INT;
                 data.Add(formData.ToFieldData());
             }
 
             // Filing copies repeat one recipient in every slot of its page. Other kinds pack
             // recipients in input order.
-            var whn_data = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Filing);
+            var pagesData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Filing);
 
             //Fill in the info
             var assembly = Assembly.GetExecutingAssembly();
             // Returns null if no embedded resource has this logical name.
             var resStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var g = new Generate(resStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.InkSaver);
-            foreach (var d in whn_data)
+            var generate = new Generate(resStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.InkSaver);
+            foreach (var d in pagesData)
             {
-                g.ApplyDataToPage(d);
+                generate.ApplyDataToPage(d);
 
             }
             // Generate saves to a path, so the PDF goes through a temporary file that is read into
             // memory and then deleted.
-            string filename = String.Concat(Path.GetTempFileName());
-            g.Save(filename);
+            string filename = Path.GetTempFileName();
+            generate.Save(filename);
             var bytes = File.ReadAllBytes(filename);
             MemoryStream ms = new MemoryStream(bytes);
             ms.Position = 0;
@@ -91,25 +88,25 @@ namespace LanviLor.Forms2021
             var data = new List<List<FieldData>>();
             foreach (var f in printableForms)
             {
-                var formData = (f as _1099_INT);
+                var formData = f as _1099_INT;
                 data.Add(formData.ToFieldData());
             }
 
-            var whn_data = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Filing);
+            var pagesData = FillFormsData(data, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Filing);
 
             //Fill in the info
             var assembly = Assembly.GetExecutingAssembly();
             var resStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
-            var g = new Generate(resStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.InkSaver);
-            foreach (var d in whn_data)
+            var generate = new Generate(resStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.InkSaver);
+            foreach (var d in pagesData)
             {
-                g.ApplyDataToPage(d);
+                generate.ApplyDataToPage(d);
 
             }
             // The generated files go to Render for printing instead of being returned.
-            var file_list = g.SaveToFiles();
+            var files = generate.SaveToFiles();
             //Send to physical printers 
-            Render render = new Render(file_list, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            Render render = new Render(files, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             render.PrintPdf();
         }
 
@@ -158,11 +155,11 @@ namespace LanviLor.Forms2021
                         {
                             nF.Name += count;
                         }
-                        fList.Add(nF as FieldData);
+                        fList.Add(nF);
                     }
                     if (count >= numberOfFormsPerPage)
                     {
-                        retVal.Add(fList as List<FieldData>);
+                        retVal.Add(fList);
                         count = 0;
                         fList = new List<FieldData>();
                     }
@@ -172,7 +169,7 @@ namespace LanviLor.Forms2021
                 // whole pages.
                 if (fList.Count > 0)
                 {
-                    retVal.Add(fList as List<FieldData>);
+                    retVal.Add(fList);
                 }
             }
 
