@@ -30,11 +30,9 @@ namespace LanviLor.Forms2021
             Type typeOperable = typeof(FireFormInterfaces.Forms2021.I_1099_B);
 
             // A null entry in objects throws here, because GetType is called on it.
-            List<FireFormInterfaces.Forms2021.I_1099_B> operableItems =
-                    objects.Where(q => typeOperable.IsAssignableFrom(q.GetType()))
+            return objects.Where(q => typeOperable.IsAssignableFrom(q.GetType()))
                     .Select(q => (FireFormInterfaces.Forms2021.I_1099_B)q)
                     .ToList();
-            return operableItems;
         }
 
 
@@ -60,14 +58,14 @@ namespace LanviLor.Forms2021
             Assembly assembly = Assembly.GetExecutingAssembly();
             Stream stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            Generate G = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CreateTestPage);
+            Generate generate = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CreateTestPage);
             foreach(List<FieldData> data in filledData)
-                G.ApplyDataToPage(data);
+                generate.ApplyDataToPage(data);
 
             // The PDF is read fully into memory, so the temp file can be deleted before the stream
             // is returned.
             string tempFileName = Path.GetTempFileName();
-            G.Save(tempFileName);
+            generate.Save(tempFileName);
             MemoryStream ms = new MemoryStream(File.ReadAllBytes(tempFileName));
             ms.Position = 0;
             File.Delete(tempFileName);
@@ -92,11 +90,11 @@ namespace LanviLor.Forms2021
             Assembly assembly = Assembly.GetExecutingAssembly();
             Stream stream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            Generate G = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CreateTestPage);
+            Generate generate = new Generate(stream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.CreateTestPage);
             foreach (List<FieldData> data in filledData)
-                G.ApplyDataToPage(data);
+                generate.ApplyDataToPage(data);
 
-            List<string> pages = G.SaveToFiles();
+            List<string> pages = generate.SaveToFiles();
             Render render = new Render(pages, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             render.PrintPdf();
         }

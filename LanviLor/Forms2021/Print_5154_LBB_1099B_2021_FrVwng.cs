@@ -27,11 +27,9 @@ namespace LanviLor.Forms2021
         {
             Type printable_interface = typeof(I_1099_B);
 
-            var result = objects.Where(q => printable_interface.IsAssignableFrom(q.GetType()))
+            return objects.Where(q => printable_interface.IsAssignableFrom(q.GetType()))
                 .Select(q => (I_1099_B)q)
                 .ToList();
-
-            return result;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -44,7 +42,7 @@ namespace LanviLor.Forms2021
 
             foreach (var form in printable_forms)
             {
-                _1099_B form_value = (form as _1099_B);
+                _1099_B form_value = form as _1099_B;
 
                 // Extract all data for this form into one group.
                 // Each group of 'FieldData' will be on one page.
@@ -53,7 +51,7 @@ namespace LanviLor.Forms2021
                 );
             }
 
-            List<List<FieldData>> data_to_print2 = FillFormsData(data_to_print,
+            List<List<FieldData>> pages_to_print = FillFormsData(data_to_print,
                 FORMS_PER_PAGE, parameters.FormKind == 0);
 
             // Load resource
@@ -63,7 +61,7 @@ namespace LanviLor.Forms2021
 
             // For each page of data (one form may have multiple pages)...
 
-            foreach (var page_data in data_to_print2)
+            foreach (var page_data in pages_to_print)
             {
                 // ...Create one output page.
                 generatePDF.ApplyDataToPage(page_data);
@@ -92,7 +90,7 @@ namespace LanviLor.Forms2021
 
             foreach (var form in printable_forms)
             {
-                _1099_B form_value = (form as _1099_B);
+                _1099_B form_value = form as _1099_B;
 
                 // Extract all data for this form into one group.
                 // Each group of 'FieldData' will be on one page.
@@ -101,7 +99,7 @@ namespace LanviLor.Forms2021
                 );
             }
 
-            List<List<FieldData>> data_to_print2 = FillFormsData(data_to_print,
+            List<List<FieldData>> pages_to_print = FillFormsData(data_to_print,
                 FORMS_PER_PAGE, parameters.FormKind == 0);
 
             // Load resource
@@ -111,7 +109,7 @@ namespace LanviLor.Forms2021
 
             // For each page of data (one form may have multiple pages)...
 
-            foreach (var page_data in data_to_print2)
+            foreach (var page_data in pages_to_print)
             {
                 // ...Create one output page.
                 generatePDF.ApplyDataToPage(page_data);

@@ -33,9 +33,7 @@ namespace LanviLor.Forms2021
             Type operable_class_type = typeof(I_1099_B);
             // Items that don't implement I_1099_B are dropped and the order is kept. A null item
             // throws here, because GetType is called on it.
-            var operable_list = objects.Where(q => operable_class_type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_B)q).ToList();
-
-            return operable_list;
+            return objects.Where(q => operable_class_type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_B)q).ToList();
         }
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters) 
         {
@@ -57,20 +55,20 @@ namespace LanviLor.Forms2021
 
 
             // Get all the form data pages
-            var fi = FillFormsData(allFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OneFormPerRecipient);
+            var pagesData = FillFormsData(allFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OneFormPerRecipient);
 
 
             // resource_name is the GUID name for the embedded pdf resource.
             Assembly assembly = Assembly.GetExecutingAssembly();
             // Returns null when no embedded resource has exactly this name, so it must match the
             // manifest name of the template.
-            Stream myStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            Stream resourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var generator = new Generate(myStream, parameters.IsDraft, 
+            var generator = new Generate(resourceStream, parameters.IsDraft, 
                                              parameters.PrintType == PrintParameters.PrintTypeEnum.IRSEfile);
 
             // Create all the forms in the output pdf
-            foreach (var form_data in fi)
+            foreach (var form_data in pagesData)
             {
                 // Place a single form
                 generator.ApplyDataToPage(form_data);
@@ -109,26 +107,26 @@ namespace LanviLor.Forms2021
 
 
             // Get all the form data pages
-            var fi = FillFormsData(allFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OneFormPerRecipient);
+            var pagesData = FillFormsData(allFormData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.OneFormPerRecipient);
 
 
             // resource_name is the GUID name for the embedded pdf resource.
             Assembly assembly = Assembly.GetExecutingAssembly();
-            Stream myStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
+            Stream resourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 
-            var generator = new Generate(myStream, parameters.IsDraft, 
+            var generator = new Generate(resourceStream, parameters.IsDraft, 
                                              parameters.PrintType == PrintParameters.PrintTypeEnum.IRSEfile);
 
             // Create all the forms in the output pdf
-            foreach (var form_data in fi)
+            foreach (var form_data in pagesData)
             {
                 // Place a single form
                 generator.ApplyDataToPage(form_data);
             }
 
-            var names = generator.SaveToFiles();
+            var files = generator.SaveToFiles();
 
-            var renderer = new Render(names, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
+            var renderer = new Render(files, parameters.PrePrintedOffset, parameters.PrePrintedSizeOffset);
             renderer.PrintPdf();
         }
 
